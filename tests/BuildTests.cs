@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace Dazzle.DeliveryServicesClient.Tests
+{
+    public class BuildTests
+    {
+        [Fact]
+        public void WindowPlaceholderLoads()
+        {
+            Assert.NotNull(new System.Windows.Window());
+        }
+    }
+}
