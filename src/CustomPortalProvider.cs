@@ -6,7 +6,6 @@ using Dazzle.ResourceProvider;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Network;
 using Dazzle.BaseClassLibrary.Registry;
-using Dazzle.BaseClassLibrary.Exceptions;
 using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Logger;
 using System.Windows;
@@ -14,7 +13,6 @@ using Shared;
 using DeliveryServicesClient.FeatureFlagsDTO;
 using System.Timers;
 using ToastNotificationController;
-using TraceExtensions;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 
 namespace Dazzle.DeliveryServicesClient

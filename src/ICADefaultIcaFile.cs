@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using Dazzle.BaseClassLibrary.Exceptions;
 using Dazzle.BaseClassLibrary.Net;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;

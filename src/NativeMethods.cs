@@ -1,4 +1,3 @@
-using SentryCrashReportingHelperDotnet;
 using Dazzle.Logger;
 using System.Text;
 using System.Runtime.InteropServices;

@@ -195,7 +195,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         /// </summary>
         private static AuthenticationFlags ConvertToAuthenticationFlags(bool allowCredUi)
         {
-            if (!allowCredUi || Config.DisableInteractiveLogon)
+            if (!allowCredUi || Model.Config.DisableInteractiveLogon)
                 return AuthenticationFlags.Inquire;
             return AuthenticationFlags.Interactive;
         }

@@ -9,7 +9,7 @@ using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Logger;
 using Dazzle.Model.Authentication;
-using Dazzle.Model.Clients;
+using Dazzle.Model;
 using AuthenticationFlags = Obrotro.DeliveryServices.Clients.AuthManager.AuthenticationFlags;
 using HttpRequestHeader = System.Net.HttpRequestHeader;
 

@@ -1,7 +1,5 @@
 using System;
 
-using Dazzle.BaseClassLibrary.Exceptions;
-using Dazzle.BaseClassLibrary.Framework;
 using Dazzle.Logger;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;

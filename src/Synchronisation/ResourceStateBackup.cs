@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Dazzle.DB;
+using Dazzle.Logger;
 using Dazzle.Model;
 
 namespace Dazzle.DeliveryServicesClient.Synchronisation

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Obrotro.Dazzle.Dazzle;
 using Dazzle.BaseClassLibrary.IO;
-using Dazzle.DB;
+using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.ResourceProvider;
 

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using Obrotro.Dazzle.Dazzle;
+using Dazzle.Model;
 using Dazzle.BaseClassLibrary.IO;
-using Dazzle.DB;
+using Dazzle.Logger;
 
 namespace Dazzle.DeliveryServicesClient.Synchronisation
 {

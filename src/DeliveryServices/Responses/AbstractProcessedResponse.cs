@@ -73,7 +73,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 
         private void SetStatusOnSuccess()
         {
-            Status = Response.IsNoContent ? ResponseStatus.SuccessNoContent : ResponseStatus.Success;
+            Status = Response.IsNoContent ? ResponseStatus.NoContent : ResponseStatus.Success;
         }
 
         private void SetStatusOnFailure()

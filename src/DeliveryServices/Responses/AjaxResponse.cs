@@ -6,7 +6,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 
     using BaseClassLibrary.IO;
 
-    using Framework;
+    using Model;
 
     using Logger;
 

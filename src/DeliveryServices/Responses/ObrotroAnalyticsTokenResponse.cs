@@ -1,6 +1,5 @@
 using System.IO;
 using System.Xml;
-using Dazzle.BaseClassLibrary.Framework;
 using Dazzle.Logger;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses

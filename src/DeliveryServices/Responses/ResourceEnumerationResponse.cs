@@ -161,7 +161,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     if (resource != null)
                     {
                         resources.Add(resource);
-                        var vprefer = resource.VPrefer;
+                        var vprefer = resource.vPrefer;
                     }
                 }
 

@@ -1,0 +1,11 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// Which store URLs the user may add.
+    /// </summary>
+    public enum AllowAddStore
+    {
+        Always,
+        HTTPSOnly,
+    }
+}

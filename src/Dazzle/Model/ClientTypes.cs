@@ -1,0 +1,25 @@
+using System;
+
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// The kinds of client that can deliver a resource, from the store's clienttype names.
+    /// </summary>
+    [Flags]
+    public enum ClientTypes
+    {
+        None = 0x00,
+        /// <summary>
+        /// "ica30": launched through an ICA file.
+        /// </summary>
+        Ica30 = 0x01,
+        /// <summary>
+        /// "rade": delivered through a RADE launch file.
+        /// </summary>
+        Rade = 0x02,
+        /// <summary>
+        /// "content": a document or web address opened from ContentAddress.
+        /// </summary>
+        Content = 0x04
+    }
+}

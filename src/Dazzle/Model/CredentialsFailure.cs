@@ -1,0 +1,14 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// Why a store request failed, as far as signing in is concerned.
+    /// </summary>
+    public enum CredentialsFailure
+    {
+        InvalidCredentials,
+        UserCancelled,
+        UsingDefaultAccount,
+        HslPovUnsupported,
+        UnknownSessionCreationFailure
+    }
+}

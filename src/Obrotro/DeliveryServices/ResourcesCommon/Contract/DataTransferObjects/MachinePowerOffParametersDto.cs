@@ -1,0 +1,15 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects
+{
+    /// <summary>
+    /// Parameters of a machine power off request. The request carries none of them in its body, so
+    /// the type has no members.
+    /// </summary>
+    [Serializable]
+    [XmlRoot(ElementName = "machinepoweroffparams", Namespace = ResourcesNamespaces.MachinePowerOff)]
+    public class MachinePowerOffParametersDto
+    {
+    }
+}
