@@ -1,5 +1,3 @@
-using Obrotro.DeliveryServices.Dazzle.ResourceProvider;
-
 using Dazzle.Logger;
 namespace Dazzle.DeliveryServicesClient
 {

@@ -1,6 +1,4 @@
 using System;
-using Dazzle.Des;
-using Dazzle.DeliveryServicesClient.Resources;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Security.Principal;
-using System.Windows.Controls;
 using Newtonsoft.Json;
 
 namespace Shared
