@@ -82,7 +82,7 @@ namespace Dazzle.DeliveryServicesClient
             { ResponseStatus.NetworkError, (provider, resp) => new CommsError(provider, "Request failed: Network error", CredentialsFailure.InvalidCredentials, null, ErrorType.SessionActivationFailureNetworkConnectionError, resp.WinHttpErrorCode.ToString(), false) },
         };
 
-        public static Exception Convert(IProcessedResponse response, IProvider parentProvider)
+        public static Exception Convert(IProcessedResponse response, IProvider parentProvider = null)
         {
             // Success gives null rather than an error, so callers must treat a null result as "no
             // failure".

@@ -136,7 +136,7 @@ namespace Dazzle.DeliveryServicesClient
                 // new Uri throws UriFormatException for a relative or malformed URI. That
                 // exception passes the converters below unchanged.
                 response = _icaWebService.GetIcaFile(allowCredUi, _parentProvider.FriendlyName, transactionId, new Uri(launchUri), launchParams);
-                if (response.Status == ProcessedWcfResponseStatus.OK)
+                if (response.Status == ResponseStatus.Success)
                 {
                     switch (response.LaunchStatus)
                     {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Timers;
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.Input;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Newtonsoft.Json;
@@ -152,18 +151,18 @@ namespace Dazzle.DeliveryServicesClient
         {
             switch (e.EventType)
             {
-                case PowerEvent.PBT_APMSUSPEND:
+                case PowerNotificationHandler.PBT_APMSUSPEND:
                     Tracer.Misc.Trace("InactivityTimer: OS is going to suspended state");
                     break;
 
                 // Only automatic resume triggers the wall-clock check; the other events are just
                 // logged.
-                case PowerEvent.PBT_APMRESUMEAUTOMATIC:
+                case PowerNotificationHandler.PBT_APMRESUMEAUTOMATIC:
                     Tracer.Misc.Trace("InactivityTimer: OS has automatically resumed from suspended state");
                     OnResumptionFromSleepMode();
                     break;
 
-                case PowerEvent.PBT_APMRESUMESUSPEND:
+                case PowerNotificationHandler.PBT_APMRESUMESUSPEND:
                     Tracer.Misc.Trace("InactivityTimer: OS has resumed from suspended state");
                     break;
 

@@ -28,14 +28,14 @@ namespace Dazzle.DeliveryServicesClient
 
         public static ProviderFactory Static { get; private set; }
 
-        public static void InitStaticReference(IAuthManagerConnection authManagerConnection)
+        public static void InitStaticReference(Obrotro.DeliveryServices.Clients.AuthManager.IAuthManagerConnection authManagerConnection)
         {
             // Replaces any earlier Static instance; callers that read Static before this runs get
             // null.
             Static = new ProviderFactory(authManagerConnection);
         }
 
-        public ProviderFactory(IAuthManagerConnection authManagerConnection)
+        public ProviderFactory(Obrotro.DeliveryServices.Clients.AuthManager.IAuthManagerConnection authManagerConnection)
         {
             authenticatingWeb = new AuthenticatingAuthManDeliveryWebService(authManagerConnection, new BasicAuthManDeliveryWebService());   
             var dssj2ee = new DeliveryServicesSet(authenticatingWeb);
@@ -153,7 +153,7 @@ namespace Dazzle.DeliveryServicesClient
             string currentId = baseid;
             int counter = 0;
             var children = parentKey.GetSubKeyNames();
-            while (children.Contains(currentId))
+            while (children.Contains(currentId, StringComparer.OrdinalIgnoreCase))
             {
                 counter++;
                 currentId = baseid + counter.ToString();

@@ -57,7 +57,7 @@ namespace Dazzle.DeliveryServicesClient
                 };
                 
                 IRadFileResponse response = _radeWebService.GetRadeFile(allowCredUi, _parentProvider.FriendlyName, launchUrl, clientInfo);
-                if (response.Status == ProcessedResponseStatus.Success)
+                if (response.Status == ResponseStatus.Success)
                 {
                     return response.RadFile;
                 }

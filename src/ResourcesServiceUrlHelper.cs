@@ -74,7 +74,7 @@ namespace Dazzle.DeliveryServicesClient
         private static ValidateURLStatus TranslatePingResult(ResponseStatus pingResult) =>
             pingResult switch
             {
-                ResponseStatus.OK => ValidateURLStatus.Success,
+                ResponseStatus.Success => ValidateURLStatus.Success,
                 ResponseStatus.CertificateError => ValidateURLStatus.Error_URL_Certificate,
                 _ => ValidateURLStatus.Error_URL_CommunicationsProblem
             };

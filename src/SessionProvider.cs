@@ -5,7 +5,6 @@ using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
-using Dazzle.Model.Errors;
 using System;
 using System.Collections.Generic;
 using System.Linq;

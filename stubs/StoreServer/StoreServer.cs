@@ -35,6 +35,11 @@ namespace StoreServer
         /// </summary>
         public string BaseUrl { get; private set; }
 
+        /// <summary>
+        /// The launches recorded so far, oldest first, as "resource id:transaction id".
+        /// </summary>
+        public List<string> RecordedLaunches { get; } = new List<string>();
+
         public void Start(int port, string dataFile)
         {
             _store = XElement.Load(dataFile);
@@ -189,6 +194,7 @@ namespace StoreServer
                 case "subscription" when post:
                     return Subscribe(resource, body, v1);
                 case "recordlaunch" when post:
+                    RecordedLaunches.Add(Id(resource) + ":" + request.Headers["Obrotro-TransactionId"]);
                     return new Answer(204);
                 case "poweroff" when post && resource.Attribute("poweroff") != null:
                     bool off = (string)resource.Attribute("poweroff") == "success";

@@ -24,7 +24,7 @@ namespace Dazzle.ResourceProvider
         /// <summary>
         /// Subscription data key of the resource's position in the user's list.
         /// </summary>
-        private const string DisplayOrderKey = "position";
+        internal const string DisplayOrderKey = "position";
 
         /// <summary>
         /// Subscription data key of the playlists the resource is in.

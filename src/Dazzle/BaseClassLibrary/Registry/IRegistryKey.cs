@@ -8,6 +8,12 @@ namespace Dazzle.BaseClassLibrary.Registry
     public interface IRegistryKey : IDisposable
     {
         /// <summary>
+        /// The key's full name, starting with its hive, e.g. HKEY_CURRENT_USER\Software\Dazzle.
+        /// It stays usable after the key is closed, through IRegistry.
+        /// </summary>
+        string Name { get; }
+
+        /// <summary>
         /// The value, or null when the key has no value of that name.
         /// </summary>
         object GetValue(string name);

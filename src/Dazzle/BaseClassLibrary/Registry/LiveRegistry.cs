@@ -10,5 +10,15 @@ namespace Dazzle.BaseClassLibrary.Registry
         private LiveRegistry()
         {
         }
+
+        public object GetValue(string keyName, string valueName)
+        {
+            return Microsoft.Win32.Registry.GetValue(keyName, valueName, null);
+        }
+
+        public void SetValue(string keyName, string valueName, object value)
+        {
+            Microsoft.Win32.Registry.SetValue(keyName, valueName, value);
+        }
     }
 }

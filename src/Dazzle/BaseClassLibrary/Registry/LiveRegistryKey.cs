@@ -22,6 +22,11 @@ namespace Dazzle.BaseClassLibrary.Registry
             return key == null ? null : new LiveRegistryKey(key);
         }
 
+        public string Name
+        {
+            get { return _key.Name; }
+        }
+
         public object GetValue(string name)
         {
             return _key.GetValue(name);
