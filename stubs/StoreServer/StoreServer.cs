@@ -144,10 +144,8 @@ namespace StoreServer
                 case "sessions" when post:
                     return Xml(SessionsDocument(baseUrl, body), "application/xml");
                 case "tokens" when parts.Length > 1 && parts[1] == "validate":
-                    string token = PresentedToken(request);
-                    return token == null
-                        ? new Answer(401)
-                        : Xml(ClaimsDocument(token, request.Headers["Obrotro-Client-DeviceId"]), "application/xml");
+                    // Nobody signs in here: the caller is the store's one user, with the token of this answer.
+                    return Xml(ClaimsDocument(response.Headers[TokenHeader], request.Headers["Obrotro-Client-DeviceId"]), "application/xml");
                 case "cookies" when post:
                     return Cookies(request, response);
                 case "Image" when parts.Length > 1:
