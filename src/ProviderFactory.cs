@@ -5,6 +5,7 @@ using Dazzle.DeliveryServicesClient.DeliveryServices;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.Authentication;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 using System;
 using System.Linq;
 
@@ -28,14 +29,14 @@ namespace Dazzle.DeliveryServicesClient
 
         public static ProviderFactory Static { get; private set; }
 
-        public static void InitStaticReference(Obrotro.DeliveryServices.Clients.AuthManager.IAuthManagerConnection authManagerConnection)
+        public static void InitStaticReference(IAuthManagerConnection authManagerConnection)
         {
             // Replaces any earlier Static instance; callers that read Static before this runs get
             // null.
             Static = new ProviderFactory(authManagerConnection);
         }
 
-        public ProviderFactory(Obrotro.DeliveryServices.Clients.AuthManager.IAuthManagerConnection authManagerConnection)
+        public ProviderFactory(IAuthManagerConnection authManagerConnection)
         {
             authenticatingWeb = new AuthenticatingAuthManDeliveryWebService(authManagerConnection, new BasicAuthManDeliveryWebService());   
             var dssj2ee = new DeliveryServicesSet(authenticatingWeb);
