@@ -101,12 +101,6 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
                 case "content-type":
                     request.ContentType = value;
                     break;
-                case "user-agent":
-                    request.UserAgent = value;
-                    break;
-                case "referer":
-                    request.Referer = value;
-                    break;
                 default:
                     request.Headers.Add(name, value);
                     break;

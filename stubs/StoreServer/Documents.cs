@@ -23,16 +23,9 @@ namespace StoreServer
         private static readonly Dictionary<string, string> StoreEndpoints = new Dictionary<string, string>
         {
             { "ListResources", "resources/v2" },
-            { "ListResourcesV1", "resources/v1" },
             { "ListSessions", "sessions" },
             { "TokenValidation", "tokens/validate" },
             { "GetCookies", "cookies" },
-            { "Image", "Image/" },
-        };
-
-        private static readonly Dictionary<string, string> AuthEndpoints = new Dictionary<string, string>
-        {
-            { "TokenValidation", "tokens/validate" },
         };
 
         private XDocument DiscoveryDocument(string baseUrl)
@@ -40,13 +33,14 @@ namespace StoreServer
             return new XDocument(new XElement("Discovery",
                 new XElement("Store", new XAttribute("name", (string)_store.Attribute("name")),
                     new XElement("End-point", baseUrl + "endpoints"),
-                    new XElement("AuthEnd-point", baseUrl + "auth/endpoints"))));
+                    // The one endpoint list holds the auth service's TokenValidation too.
+                    new XElement("AuthEnd-point", baseUrl + "endpoints"))));
         }
 
-        private static XDocument EndpointsDocument(string baseUrl, Dictionary<string, string> endpoints)
+        private static XDocument EndpointsDocument(string baseUrl)
         {
             return new XDocument(new XElement("endpoints",
-                endpoints.Select(e => new XElement("endpoint", new XAttribute("id", e.Key), new XElement("url", baseUrl + e.Value)))));
+                StoreEndpoints.Select(e => new XElement("endpoint", new XAttribute("id", e.Key), new XElement("url", baseUrl + e.Value)))));
         }
 
         private static string ResourceUrl(string baseUrl, string version, XElement resource, string action = "")
@@ -60,30 +54,20 @@ namespace StoreServer
                 new XAttribute(XNamespace.Xmlns + "a", Subscriptions2),
                 new XAttribute("enumeration", "success"),
                 new XAttribute(Subscriptions2 + "subscriptionsstatus", "enabled"),
-                _resources.Select(r => ResourceElement(r, baseUrl))));
-        }
-
-        private XDocument ResourceV2(XElement resource, string baseUrl)
-        {
-            return new XDocument(ResourceElement(resource, baseUrl));
+                _resources.Select(r => ResourceV2(r, baseUrl))));
         }
 
         /// <summary>
         /// One resource of the v2 document, in the names DeliveryServicesV1Handler's stylesheet produces.
         /// </summary>
-        private XElement ResourceElement(XElement resource, string baseUrl)
+        private XElement ResourceV2(XElement resource, string baseUrl)
         {
             XNamespace ns = Resources2;
             _subscriptions.TryGetValue(Id(resource), out Subscription subscription);
             return new XElement(ns + "resource",
                 new XElement(ns + "id", Id(resource)),
                 new XElement(ns + "link", new XElement(ns + "url", ResourceUrl(baseUrl, "v2", resource))),
-                new XElement(ns + "title", (string)resource.Attribute("name")),
-                new XElement(ns + "summary", (string)resource.Attribute("description") ?? ""),
-                new XElement(ns + "path", (string)resource.Attribute("path") ?? "\\"),
-                new XElement(ns + "resourcetype", Type(resource) == "desktop" ? "Desktop" : "Application"),
-                new XElement(ns + "clienttypes", new XElement(ns + "clienttype", Type(resource) == "rade" ? "rade" : "ica30")),
-                new XElement(ns + "enabled", (string)resource.Attribute("launch") != "disabled" ? "true" : "false"),
+                Description(ns, resource),
                 new XElement(ns + "image", new XElement(ns + "url", baseUrl + "Image/" + Thumbprint(resource))),
                 new XElement(ns + "icon", new XElement(ns + "url", ResourceUrl(baseUrl, "v2", resource, "icon"))),
                 new XElement(Subscriptions2 + "subscriptionactions", new XElement(ns + "url", ResourceUrl(baseUrl, "v2", resource, "subscription"))),
@@ -95,6 +79,22 @@ namespace StoreServer
                 new XElement(Subscriptions2 + "subscriptionstatus", subscription == null ? "notsubscribed" : "subscribed"),
                 subscription == null ? null : new XElement(Subscriptions2 + "subscriptionid", subscription.Id),
                 subscription == null ? null : new XElement(Subscriptions2 + "subscriptiondata", Properties(Subscriptions2, subscription)));
+        }
+
+        /// <summary>
+        /// What both versions say of a resource, in the version's namespace.
+        /// </summary>
+        private static IEnumerable<XElement> Description(XNamespace ns, XElement resource)
+        {
+            return new[]
+            {
+                new XElement(ns + "title", (string)resource.Attribute("name")),
+                new XElement(ns + "summary", (string)resource.Attribute("description") ?? ""),
+                new XElement(ns + "path", (string)resource.Attribute("path") ?? "\\"),
+                new XElement(ns + "resourcetype", Type(resource) == "desktop" ? "Desktop" : "Application"),
+                new XElement(ns + "clienttypes", new XElement(ns + "clienttype", Type(resource) == "rade" ? "rade" : "ica30")),
+                new XElement(ns + "enabled", (string)resource.Attribute("launch") != "disabled" ? "true" : "false"),
+            };
         }
 
         private static IEnumerable<XElement> Properties(XNamespace ns, Subscription subscription)
@@ -120,28 +120,21 @@ namespace StoreServer
                     new XElement(Atom + "id", ResourceUrl(baseUrl, "v1", r)),
                     new XElement(Atom + "title", (string)r.Attribute("name")),
                     new XElement(Atom + "updated", DateTime.UtcNow.ToString("s") + "Z"),
-                    ResourceV1Element(r, baseUrl)))));
+                    ResourceV1(r, baseUrl)))));
         }
 
-        private XDocument ResourceV1(XElement resource, string baseUrl)
-        {
-            return new XDocument(ResourceV1Element(resource, baseUrl));
-        }
-
-        private XElement ResourceV1Element(XElement resource, string baseUrl)
+        /// <summary>
+        /// One resource in the v1 names, as an Atom entry holds it.
+        /// </summary>
+        private XElement ResourceV1(XElement resource, string baseUrl)
         {
             XNamespace ns = Resource1;
             _subscriptions.TryGetValue(Id(resource), out Subscription subscription);
             return new XElement(ns + "resource",
                 new XElement(ns + "id", Id(resource)),
                 new XElement(ns + "link", new XAttribute("href", ResourceUrl(baseUrl, "v1", resource))),
-                new XElement(ns + "title", (string)resource.Attribute("name")),
-                new XElement(ns + "summary", (string)resource.Attribute("description") ?? ""),
-                new XElement(ns + "path", (string)resource.Attribute("path") ?? "\\"),
-                new XElement(ns + "resourcetype", Type(resource) == "desktop" ? "Desktop" : "Application"),
-                new XElement(ns + "clienttypes", new XElement(ns + "clienttype", Type(resource) == "rade" ? "rade" : "ica30")),
+                Description(ns, resource),
                 new XElement(ns + "images", new XElement(ns + "image", new XAttribute("size", 32), new XAttribute("depth", 32))),
-                new XElement(ns + "enabled", (string)resource.Attribute("launch") != "disabled" ? "true" : "false"),
                 new XElement(ns + "methods",
                     Method("image", baseUrl + "Image/" + Thumbprint(resource)),
                     Method("icon", ResourceUrl(baseUrl, "v1", resource, "icon")),
@@ -219,7 +212,7 @@ namespace StoreServer
         private Answer Subscribe(XElement resource, string body, bool v1)
         {
             var update = XElement.Parse(body);
-            string type = ((string)update.Attribute("updateType") ?? "").ToLowerInvariant();
+            string type = (string)update.Attribute("updateType");
             var properties = update.Descendants().Where(e => e.Name.LocalName == "property")
                 .GroupBy(e => (string)e.Attribute("key"))
                 .ToDictionary(g => g.Key, g => g.SelectMany(p => p.Elements().Where(v => v.Name.LocalName == "value")).Select(v => v.Value).ToList());
@@ -259,8 +252,7 @@ namespace StoreServer
         /// </summary>
         private XDocument SessionsDocument(string baseUrl, string body)
         {
-            var parameters = string.IsNullOrEmpty(body) ? new XElement("none") : XElement.Parse(body);
-            bool includeActive = parameters.Descendants().Any(e => e.Name.LocalName.Equals("IncludeActiveSessions", StringComparison.OrdinalIgnoreCase) && e.Value == "true");
+            bool includeActive = XElement.Parse(body).Elements().Any(e => e.Name.LocalName == "includeActiveSessions" && e.Value == "true");
             var sessions = _sessions.Where(s => includeActive || (string)s.Attribute("state") != "Active");
             return new XDocument(new XElement(Sessions + "sessionstate",
                 new XElement(Sessions + "sessions", sessions.Select(s =>
@@ -282,15 +274,15 @@ namespace StoreServer
         }
 
         /// <summary>
-        /// The claims of the store's user for a token this server issued.
+        /// The claims of the store's user.
         /// </summary>
-        private XDocument ClaimsDocument(string token, string deviceId)
+        private XDocument ClaimsDocument()
         {
             var user = _store.Element("user");
             Func<string, object, XElement> claim = (type, content) => new XElement(Claims + "claim", new XAttribute("type", "uri:obrotro.deliveryservices.claim." + type), content);
             Func<string, string, XElement> property = (name, value) => new XElement(Claims + "property", new XAttribute("name", name), new XAttribute("value", value));
             return new XDocument(new XElement(Claims + "claimsPrincipal",
-                new XElement(Claims + "identity", new XAttribute("name", (string)user.Attribute("name")), new XAttribute("token", token)),
+                new XElement(Claims + "identity", new XAttribute("name", (string)user.Attribute("name"))),
                 new XElement(Claims + "claims",
                     claim("directoryproperties", new object[]
                     {
@@ -301,8 +293,7 @@ namespace StoreServer
                             property("emailAddress", (string)user.Attribute("email")))
                     }),
                     claim("obrotroUserClaim", new XElement(Claims + "properties", property("ctx_user", "{\"oid\":\"" + (string)user.Attribute("oid") + "\"}"))),
-                    claim("obrotroIdentitySubject", new XAttribute("value", (string)user.Attribute("guid"))),
-                    deviceId == null ? null : claim("DeviceId", new XAttribute("value", deviceId)))));
+                    claim("obrotroIdentitySubject", new XAttribute("value", (string)user.Attribute("guid"))))));
         }
     }
 }

@@ -1,13 +1,12 @@
 // Stands in for a Delivery Services store server: HTTP on 127.0.0.1, one store described by a data file
-// (store.xml). Answers are worked out from the data and the request; subscriptions, sessions and issued
-// tokens are kept in memory.
+// (store.xml). Answers are worked out from the data and the request; subscriptions, sessions and recorded
+// launches are kept in memory, and every answer carries a newly issued secondary token.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
@@ -23,7 +22,6 @@ namespace StoreServer
         private const string TokenHeader = "X-Obrotro-SecondaryToken";
 
         private readonly object _lock = new object();
-        private readonly HashSet<string> _tokens = new HashSet<string>();
         private readonly Dictionary<string, Subscription> _subscriptions = new Dictionary<string, Subscription>();
         private HttpListener _listener;
         private XElement _store;
@@ -87,12 +85,12 @@ namespace StoreServer
             try
             {
                 string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
-                string baseUrl = "http://" + (request.Headers["Host"] ?? request.Url.Authority) + Root;
+                string baseUrl = "http://" + request.Url.Authority + Root;
                 string path = request.Url.AbsolutePath;
                 Answer answer;
                 lock (_lock)
                 {
-                    response.AddHeader(TokenHeader, PresentedToken(request) ?? IssueToken());
+                    response.AddHeader(TokenHeader, "tok-" + Guid.NewGuid().ToString("N"));
                     answer = path.StartsWith(Root, StringComparison.Ordinal)
                         ? Route(path.Substring(Root.Length), request, body, baseUrl, response)
                         : null;
@@ -138,20 +136,17 @@ namespace StoreServer
                 case "discovery":
                     return Xml(DiscoveryDocument(baseUrl), "application/vnd.obrotro.discovery+xml");
                 case "endpoints":
-                    return Xml(EndpointsDocument(baseUrl, StoreEndpoints), "application/xml");
-                case "auth" when parts.Length > 1 && parts[1] == "endpoints":
-                    return Xml(EndpointsDocument(baseUrl, AuthEndpoints), "application/xml");
+                    return Xml(EndpointsDocument(baseUrl), "application/xml");
                 case "sessions" when post:
                     return Xml(SessionsDocument(baseUrl, body), "application/xml");
                 case "tokens" when parts.Length > 1 && parts[1] == "validate":
-                    // Nobody signs in here: the caller is the store's one user, with the token of this answer.
-                    return Xml(ClaimsDocument(response.Headers[TokenHeader], request.Headers["Obrotro-Client-DeviceId"]), "application/xml");
+                    // Nobody signs in here: the caller is the store's one user.
+                    return Xml(ClaimsDocument(), "application/xml");
                 case "cookies" when post:
                     return Cookies(request, response);
-                case "Image" when parts.Length > 1:
+                case "Image" when parts.Length > 2:
                     var shown = _resources.FirstOrDefault(r => Thumbprint(r) == parts[1]);
-                    int size = parts.Length > 2 && int.TryParse(parts[2], out int s) ? Math.Max(1, Math.Min(s, 256)) : 32;
-                    return shown == null ? null : new Answer(200, Png.Create(size, Colour(shown)), "image/png");
+                    return shown == null ? null : new Answer(200, Png.Create(int.Parse(parts[2]), Colour(shown)), "image/png");
                 case "resources" when parts.Length > 1 && (parts[1] == "v1" || parts[1] == "v2"):
                     return ResourceRoute(parts, parts[1] == "v1", request, body, baseUrl);
             }
@@ -186,7 +181,7 @@ namespace StoreServer
             switch (action)
             {
                 case "":
-                    return Xml(v1 ? ResourceV1(resource, baseUrl) : ResourceV2(resource, baseUrl), "application/xml");
+                    return Xml(new XDocument(v1 ? ResourceV1(resource, baseUrl) : ResourceV2(resource, baseUrl)), "application/xml");
                 case "icon":
                     return new Answer(200, Png.Create(32, Colour(resource)), "image/png");
                 case "subscription" when post:
@@ -211,22 +206,6 @@ namespace StoreServer
             response.Headers.Add(HttpResponseHeader.SetCookie, "ObrotroStoreSession=" + response.Headers[TokenHeader] + "; Path=/Obrotro/Store; HttpOnly" + secure);
             response.Headers.Add(HttpResponseHeader.SetCookie, "ObrotroCsrfToken=" + Guid.NewGuid().ToString("N") + "; Path=/Obrotro/Store" + secure);
             return new Answer(200);
-        }
-
-        /// <summary>
-        /// An issued token carried by the request (Authorization, X-Obrotro-SecondaryToken or ?token=), or null.
-        /// </summary>
-        private string PresentedToken(HttpListenerRequest request)
-        {
-            string carried = request.Headers["Authorization"] + " " + request.Headers[TokenHeader] + " " + request.QueryString["token"];
-            return Regex.Matches(carried, "tok-[0-9a-f]{32}").Cast<Match>().Select(m => m.Value).FirstOrDefault(_tokens.Contains);
-        }
-
-        private string IssueToken()
-        {
-            string token = "tok-" + Guid.NewGuid().ToString("N");
-            _tokens.Add(token);
-            return token;
         }
 
         private static string Id(XElement resource) => (string)resource.Attribute("id");

@@ -319,19 +319,9 @@ namespace Dazzle.DeliveryServicesClient
             return icaFile;
         }
 
-        public bool SetLaunchParam(string strJasonLaunchParam)
-        {
-            return icaProvider.SetLaunchParam(strJasonLaunchParam);
-        }
-
         public string GetRadFile(IResource resource, bool allowCredUi)
         {
             return radProvider.GetRadFile(resource, allowCredUi);
-        }
-
-        public string GetRadFile(string launchUrl, bool allowCredUi)
-        {
-            return radProvider.GetRadFile(launchUrl, allowCredUi);
         }
 
         #endregion

@@ -155,7 +155,6 @@ namespace Dazzle.DeliveryServicesClient
             RadeLaunchUrl = resource.RadeLaunchUrl;
             RecordLaunchUrl = resource.RecordLaunchUrl;
             SubscriptionUrl = resource.SubscriptionUrl;
-            FileTypes = resource.FileTypes;
             RadeLicenseType = resource.RadeLicenseType;
             RadeOfflineMode = resource.RadeOfflineMode;
             ClientTypes = resource.ClientTypes;

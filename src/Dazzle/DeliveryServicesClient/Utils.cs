@@ -36,7 +36,7 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         public static XmlElement GetChildByTagName(XmlElement element, string tagName)
         {
-            return element.ChildNodes.OfType<XmlElement>().FirstOrDefault(child => child.Name == tagName);
+            return element[tagName];
         }
 
         /// <summary>

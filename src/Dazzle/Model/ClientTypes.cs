@@ -12,14 +12,6 @@ namespace Dazzle.Model
         /// <summary>
         /// "ica30": launched through an ICA file.
         /// </summary>
-        Ica30 = 0x01,
-        /// <summary>
-        /// "rade": delivered through a RADE launch file.
-        /// </summary>
-        Rade = 0x02,
-        /// <summary>
-        /// "content": a document or web address opened from ContentAddress.
-        /// </summary>
-        Content = 0x04
+        Ica30 = 0x01
     }
 }

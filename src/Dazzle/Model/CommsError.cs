@@ -7,11 +7,6 @@ namespace Dazzle.Model
     /// </summary>
     public class CommsError : Exception
     {
-        /// <summary>
-        /// The provider or web service whose request failed.
-        /// </summary>
-        public object Origin { get; }
-
         public CredentialsFailure? CredentialsFailure { get; }
 
         public ErrorType? ErrorType { get; }
@@ -21,8 +16,6 @@ namespace Dazzle.Model
         /// </summary>
         public string ErrorCode { get; }
 
-        public bool WasCancelled { get; }
-
         public bool IsCertificateError { get; }
 
         /// <summary>
@@ -31,49 +24,47 @@ namespace Dazzle.Model
         public bool ShowAsCouldNotContactStore { get; }
 
         public CommsError(object origin, string message, CredentialsFailure credentialsFailure)
-            : this(origin, message, credentialsFailure, null, null, null, false, false, false)
+            : this(message, credentialsFailure, null, null, null, false, false)
         {
         }
 
         public CommsError(object origin, string message, CredentialsFailure credentialsFailure, Exception innerException, bool wasCancelled)
-            : this(origin, message, credentialsFailure, innerException, null, null, wasCancelled, false, false)
+            : this(message, credentialsFailure, innerException, null, null, false, false)
         {
         }
 
         public CommsError(object origin, string message, bool isCertificateError)
-            : this(origin, message, null, null, null, null, false, isCertificateError, false)
+            : this(message, null, null, null, null, isCertificateError, false)
         {
         }
 
         public CommsError(object origin, string message, string errorCode)
-            : this(origin, message, null, null, null, errorCode, false, false, false)
+            : this(message, null, null, null, errorCode, false, false)
         {
         }
 
         public CommsError(object origin, string message, CredentialsFailure credentialsFailure, ErrorType errorType)
-            : this(origin, message, credentialsFailure, null, errorType, null, false, false, false)
+            : this(message, credentialsFailure, null, errorType, null, false, false)
         {
         }
 
         public CommsError(object origin, string message, CredentialsFailure credentialsFailure, Exception innerException, ErrorType errorType, bool showAsCouldNotContactStore)
-            : this(origin, message, credentialsFailure, innerException, errorType, null, false, false, showAsCouldNotContactStore)
+            : this(message, credentialsFailure, innerException, errorType, null, false, showAsCouldNotContactStore)
         {
         }
 
         public CommsError(object origin, string message, CredentialsFailure credentialsFailure, Exception innerException, ErrorType errorType, string errorCode, bool showAsCouldNotContactStore)
-            : this(origin, message, credentialsFailure, innerException, errorType, errorCode, false, false, showAsCouldNotContactStore)
+            : this(message, credentialsFailure, innerException, errorType, errorCode, false, showAsCouldNotContactStore)
         {
         }
 
-        private CommsError(object origin, string message, CredentialsFailure? credentialsFailure, Exception innerException,
-            ErrorType? errorType, string errorCode, bool wasCancelled, bool isCertificateError, bool showAsCouldNotContactStore)
+        private CommsError(string message, CredentialsFailure? credentialsFailure, Exception innerException,
+            ErrorType? errorType, string errorCode, bool isCertificateError, bool showAsCouldNotContactStore)
             : base(message, innerException)
         {
-            Origin = origin;
             CredentialsFailure = credentialsFailure;
             ErrorType = errorType;
             ErrorCode = errorCode;
-            WasCancelled = wasCancelled;
             IsCertificateError = isCertificateError;
             ShowAsCouldNotContactStore = showAsCouldNotContactStore;
         }

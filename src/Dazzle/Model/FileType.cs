@@ -1,19 +1,9 @@
-using System.Collections.Generic;
-
 namespace Dazzle.Model
 {
     /// <summary>
-    /// A file type a resource opens.
+    /// A file type a resource opens. Its members come with the code that uses them.
     /// </summary>
     public class FileType
     {
-        public string Name { get; set; }
-
-        public string Description { get; set; }
-
-        /// <summary>
-        /// Extensions as the store sends them, e.g. ".txt".
-        /// </summary>
-        public IList<string> FileExtensions { get; set; }
     }
 }

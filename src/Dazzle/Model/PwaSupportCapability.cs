@@ -6,6 +6,5 @@ namespace Dazzle.Model
     public enum PwaSupportCapability
     {
         None,
-        Supported,
     }
 }

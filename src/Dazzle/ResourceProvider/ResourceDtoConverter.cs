@@ -75,7 +75,6 @@ namespace Dazzle.ResourceProvider
                 RadeOfflineMode = ParseEnum(resourceDto.Rade?.OfflineMode, RadeOfflineMode.None),
                 Keywords = string.Join(" ", keywords),
                 WorkflowTypes = ToWorkflowTypes(keywords),
-                FileTypes = (resourceDto.FileTypes ?? new List<FileTypeDto>()).Select(ToFileType).ToList(),
             };
 
             resource.ServerState = ServerSubscriptionStateConverter.FromDto(resourceDto.SubscriptionStatus, resource.WorkflowTypes);
@@ -148,16 +147,6 @@ namespace Dazzle.ResourceProvider
                 result |= ParseEnum(clientType, ClientTypes.None);
             }
             return result;
-        }
-
-        private static FileType ToFileType(FileTypeDto fileTypeDto)
-        {
-            return new FileType
-            {
-                Name = fileTypeDto.Name,
-                Description = fileTypeDto.Description,
-                FileExtensions = fileTypeDto.FileExtensions ?? new List<string>(),
-            };
         }
 
         /// <summary>

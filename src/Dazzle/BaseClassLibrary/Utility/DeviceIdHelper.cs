@@ -1,4 +1,4 @@
-using Microsoft.Win32;
+using Dazzle.BaseClassLibrary.Registry;
 
 namespace Dazzle.BaseClassLibrary.Utility
 {
@@ -7,15 +7,12 @@ namespace Dazzle.BaseClassLibrary.Utility
     /// </summary>
     public class DeviceIdHelper
     {
-        private const string KeyPath = @"Software\Dazzle";
+        private const string KeyName = @"HKEY_CURRENT_USER\Software\Dazzle";
         private const string ValueName = "DeviceId";
 
         public void StoreDeviceId(string deviceId)
         {
-            using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(KeyPath))
-            {
-                key.SetValue(ValueName, deviceId);
-            }
+            LiveRegistry.Static.SetValue(KeyName, ValueName, deviceId);
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             get
             {
                 return (AmException as CommsError)?.IsCertificateError == true
-                    || FindWebException()?.Status == WebExceptionStatus.TrustFailure;
+                    || FindWebException(AmException)?.Status == WebExceptionStatus.TrustFailure;
             }
         }
 
@@ -236,11 +236,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 default:
                     return (HttpStatusCode)GenericFetchError;
             }
-        }
-
-        private WebException FindWebException()
-        {
-            return FindWebException(AmException);
         }
 
         private static WebException FindWebException(Exception exception)

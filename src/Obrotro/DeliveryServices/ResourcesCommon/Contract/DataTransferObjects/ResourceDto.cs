@@ -30,9 +30,6 @@ namespace Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects
         [XmlElement("summary")]
         public string Summary { get; set; }
 
-        [XmlElement("path")]
-        public string Path { get; set; }
-
         [XmlElement("contentlocation")]
         public string ContentLocation { get; set; }
 
@@ -42,12 +39,6 @@ namespace Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects
         [XmlArray("clienttypes")]
         [XmlArrayItem("clienttype")]
         public List<string> ClientTypes { get; set; }
-
-        /// <summary>
-        /// Null when the element is missing.
-        /// </summary>
-        [XmlElement("enabled")]
-        public bool? Enabled { get; set; }
 
         /// <summary>
         /// Base URL of the resource's images.
@@ -76,17 +67,6 @@ namespace Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects
         [XmlArray("keywords")]
         [XmlArrayItem("keyword")]
         public List<string> Keywords { get; set; }
-
-        [XmlArray("properties")]
-        [XmlArrayItem("property")]
-        public List<ResourcePropertyDto> Properties { get; set; }
-
-        [XmlArray("playsfileextensions")]
-        [XmlArrayItem("filetype")]
-        public List<FileTypeDto> FileTypes { get; set; }
-
-        [XmlElement("subscriptionid", Namespace = SubscriptionNamespaces.Subscriptions)]
-        public string SubscriptionId { get; set; }
 
         /// <summary>
         /// Null when the element is missing.
