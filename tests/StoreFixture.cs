@@ -11,11 +11,11 @@ namespace Dazzle.DeliveryServicesClient.Tests
 {
     /// <summary>
     /// The store stand-in on a free port, ProviderFactory set up as the host does it, and the
-    /// tests' own HKCU key for store accounts, deleted afterwards.
+    /// tests' own HKCU key for store accounts, unique to the run and deleted afterwards.
     /// </summary>
     public sealed class StoreFixture : IDisposable, IGlobalState
     {
-        private const string TestKey = @"Software\DazzleProviderTests";
+        private readonly string TestKey = @"Software\DazzleProviderTests" + Guid.NewGuid().ToString("N");
 
         public readonly StoreServer.StoreServer Server = new StoreServer.StoreServer();
         public readonly RegistryKey Stores;
