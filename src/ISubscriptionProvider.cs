@@ -12,6 +12,6 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         ISubscriptionData Subscribe(IDeliveryServicesResource resource, ISubscriptionData subscriptionData, bool allowCredUi);
         void Unsubscribe(IDeliveryServicesResource resource, bool allowCredUi);
-        void SetDisplayOrder(IDeliveryServicesResource resource, bool allowCredUi);
+        void SetServerDisplayOrder(IDeliveryServicesResource resource, bool allowCredUi);
     }
 }

@@ -24,7 +24,7 @@ namespace Dazzle.DeliveryServicesClient
     /// (RegistryConfig); every request goes through its DeliveryServicesSet, and a failed one
     /// throws the CommsError that CommsErrorConverter maps.
     /// </summary>
-    public class Provider : ProviderBase, IDeliveryServicesProvider, ISecondaryTokenStore
+    public class Provider : ProviderBase, IDeliveryServicesProvider, ISecondaryTokenStore, ISubscriptionProvider
     {
         /// <summary>
         /// Where the store's endpoint list puts the URLs the account keeps, by endpoint id.
