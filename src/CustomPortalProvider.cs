@@ -10,7 +10,6 @@ using Dazzle.BaseClassLibrary.Shims;
 using Dazzle.Logger;
 using System.Windows;
 using Shared;
-using DeliveryServicesClient.FeatureFlagsDTO;
 using System.Timers;
 using ToastNotificationController;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
@@ -95,7 +94,7 @@ namespace Dazzle.DeliveryServicesClient
         public override string NameEnforcedByAdmin
         {
             get { return RegistryConfig.NameEnforcedByAdmin; }
-            set { RegistryConfig.StoreName = value; }
+            set { RegistryConfig.NameEnforcedByAdmin = value; }
         }
 
         /// <summary>
