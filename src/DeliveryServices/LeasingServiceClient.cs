@@ -75,8 +75,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 // still be empty here; SendAndReceiveForLeaseEndPoint covers that case.
                 FetchSecondaryTokenForCLSync(allowCredUi, CallHomeEndPoint, storeBaseUrl);
             }
-            // The request carries the token as it stands now; if a 401 retry refreshes the store
-            // later, this request object still holds the older value.
+            // The request carries the token as it stands now; a 401 retry puts a refreshed one on it.
             var request = new CallHomeRequest(CallHomeEndPoint, jsonPayload, customerId, instanceId, userId,
                 tokenStore.SecondaryTokenForCLSync);
 
@@ -127,7 +126,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
 
         /// <summary>
         /// Sends the request with retry logic for null responses and request timeouts.
-        /// Retries up to MaxRetries times with exponential backoff; a 401 clears the token and is retried once.
+        /// Retries up to MaxRetries times with exponential backoff; a 401 refreshes the token and is retried once.
         /// Returns null if every attempt returned no response.
         /// </summary>
         private DSWebResponse SendAndReceiveWithRetry(DSWebRequest request, bool allowCredUi, string displayName,
@@ -152,7 +151,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
 
                 // Handle 401 — token expired or rejected mid-session.
-                // Clear the token so the next attempt acquires a fresh one.
+                // Refresh the token so the next attempt carries a fresh one.
                 if (leaseContentResponse != null &&
                     leaseContentResponse.Status == System.Net.HttpStatusCode.Unauthorized)
                 {
@@ -164,11 +163,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                         break;
                     }
                     hasRetriedAfter401 = true;
-                    Tracer.DServices.Trace("SendAndReceiveWithRetry: 401 received for {0} (attempt {1}/{2}), clearing token to retry via full auth pipeline",
+                    Tracer.DServices.Trace("SendAndReceiveWithRetry: 401 received for {0} (attempt {1}/{2}), refreshing the token to retry",
                         endpointUrl, attempt + 1, MaxRetries + 1);
-                    // An empty token makes the next attempt use the SendAndReceiveWithToken path,
-                    // which fetches a new token.
+                    // The rejected token is cleared and a fresh one fetched for the retry; when none
+                    // comes, the empty token makes the next attempt use the SendAndReceiveWithToken path.
                     tokenStore.SecondaryTokenForCLSync = string.Empty;
+                    FetchSecondaryTokenForCLSync(allowCredUi, endpointUrl, storeBaseUrl);
+                    request.Headers["Authorization"] = "ObrotroAuth " + tokenStore.SecondaryTokenForCLSync;
                     // Skips the backoff delay, so the retry after a 401 runs at once.
                     continue;
                 }

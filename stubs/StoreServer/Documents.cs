@@ -33,6 +33,7 @@ namespace StoreServer
             return new XDocument(new XElement("Discovery",
                 new XElement("Store", new XAttribute("name", (string)_store.Attribute("name")),
                     new XElement("End-point", baseUrl + "endpoints"),
+                    LeasingServices(baseUrl),
                     // The one endpoint list holds the auth service's TokenValidation too.
                     new XElement("AuthEnd-point", baseUrl + "endpoints"))));
         }

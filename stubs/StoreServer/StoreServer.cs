@@ -91,6 +91,7 @@ namespace StoreServer
                 lock (_lock)
                 {
                     response.AddHeader(TokenHeader, "tok-" + Guid.NewGuid().ToString("N"));
+                    _issuedTokens.Add(response.Headers[TokenHeader]);
                     answer = path.StartsWith(Root, StringComparison.Ordinal)
                         ? Route(path.Substring(Root.Length), request, body, baseUrl, response)
                         : null;
@@ -144,6 +145,8 @@ namespace StoreServer
                     return Xml(ClaimsDocument(), "application/xml");
                 case "cookies" when post:
                     return Cookies(request, response);
+                case "leasing":
+                    return Leasing(parts, request, body, baseUrl);
                 case "Image" when parts.Length > 2:
                     var shown = _resources.FirstOrDefault(r => Thumbprint(r) == parts[1]);
                     return shown == null ? null : new Answer(200, Png.Create(int.Parse(parts[2]), Colour(shown)), "image/png");
