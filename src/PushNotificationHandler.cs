@@ -70,8 +70,8 @@ namespace Dazzle.DeliveryServicesClient
                 // on the endpoint yields a double slash.
                 url = url + PushNotificationHandler.signalRConnectNegotiate;
                 DSWebRequest request = new DSWebRequest(new Uri(url));
-                request.Headers.Add("Obrotro-CustomerId", provider.GetProperty(ResourceProvider.Config.propertyCustomerId));
-                request.Headers.Add("Obrotro-InstanceId", provider.GetProperty(ResourceProvider.Config.propertyStoreGuid));
+                request.Headers.Add("Obrotro-CustomerId", provider.GetProperty(Model.Config.propertyCustomerId));
+                request.Headers.Add("Obrotro-InstanceId", provider.GetProperty(Model.Config.propertyStoreGuid));
                 request.Headers.Add("Obrotro-UserId", userId);
                 request.Method = HttpMethod.POST;
                 // Returns null when no token service is registered; the caller treats that the
@@ -119,7 +119,7 @@ namespace Dazzle.DeliveryServicesClient
         {
             try
             {
-                return await CWAPushNotificationCommunication.ConnectAsync(url, token, provider.GetProperty(ResourceProvider.Config.propertyCustomerId), provider.GetProperty(ResourceProvider.Config.propertyStoreGuid));
+                return await CWAPushNotificationCommunication.ConnectAsync(url, token, provider.GetProperty(Model.Config.propertyCustomerId), provider.GetProperty(Model.Config.propertyStoreGuid));
             }
             catch (Exception e)
             {
