@@ -1,8 +1,11 @@
 // Stand-in for the auth manager client's HTTP request: sends itself over HTTP with HttpWebRequest
-// and signs nobody in, so no credentials are added and the flags change nothing.
+// and signs nobody in, so no credentials are added and the flags change nothing. Beside the system's
+// trusted certificates it trusts the server certificate whose SHA-1 thumbprint the environment
+// setting OBROTRO_TRUSTED_CERTIFICATE names (such as the store stand-in's, made at run time).
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Security;
 
 namespace Obrotro.DeliveryServices.Clients.AuthManager
 {
@@ -49,6 +52,9 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
             request.AutomaticDecompression = AutomaticDecompression;
             request.Timeout = (int)Timeout.TotalMilliseconds;
             request.UserAgent = UserAgentSuffix;
+            string trusted = Environment.GetEnvironmentVariable("OBROTRO_TRUSTED_CERTIFICATE");
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || string.Equals(certificate.GetCertHashString(), trusted, StringComparison.OrdinalIgnoreCase);
             foreach (string header in Headers)
             {
                 // A bare name (no colon) goes out with an empty value.

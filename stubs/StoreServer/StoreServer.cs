@@ -59,6 +59,7 @@ namespace StoreServer
         public void Stop()
         {
             _listener.Close();
+            _modeServer?.Stop();
         }
 
         private void Listen()
@@ -93,7 +94,7 @@ namespace StoreServer
                     response.AddHeader(TokenHeader, "tok-" + Guid.NewGuid().ToString("N"));
                     answer = path.StartsWith(Root, StringComparison.Ordinal)
                         ? Route(path.Substring(Root.Length), request, body, baseUrl, response)
-                        : null;
+                        : path == "/cgi/login" ? ZtnaLogin(request) : null;
                 }
                 answer = answer ?? new Answer(404);
                 response.StatusCode = answer.Status;
@@ -144,6 +145,8 @@ namespace StoreServer
                     return Xml(ClaimsDocument(), "application/xml");
                 case "cookies" when post:
                     return Cookies(request, response);
+                case "sso":
+                    return SsoRoute(parts, request, body, baseUrl, response);
                 case "Image" when parts.Length > 2:
                     var shown = _resources.FirstOrDefault(r => Thumbprint(r) == parts[1]);
                     return shown == null ? null : new Answer(200, Png.Create(int.Parse(parts[2]), Colour(shown)), "image/png");
