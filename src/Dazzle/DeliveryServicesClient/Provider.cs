@@ -143,6 +143,11 @@ namespace Dazzle.DeliveryServicesClient
             return RegistryConfig.GetProperty(propertyName);
         }
 
+        protected override void SetProperty(string propertyName, string value)
+        {
+            RegistryConfig.UpdateRoamingAccountEndpoints(propertyName, value);
+        }
+
         public void UpdateRoamingAccountEndpoints(string prop, string value)
         {
             RegistryConfig.UpdateRoamingAccountEndpoints(prop, value);

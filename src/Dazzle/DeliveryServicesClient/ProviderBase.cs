@@ -100,6 +100,14 @@ namespace Dazzle.DeliveryServicesClient
         }
 
         /// <summary>
+        /// Writes the value GetProperty reads under that name.
+        /// </summary>
+        protected virtual void SetProperty(string propertyName, string value)
+        {
+            LiveRegistry.Static.SetValue(keyName, propertyName, value);
+        }
+
+        /// <summary>
         /// Kept in the account's registry key, so a logoff that fell due while the host was not
         /// running is seen at the next start.
         /// </summary>
@@ -113,7 +121,7 @@ namespace Dazzle.DeliveryServicesClient
             }
             set
             {
-                LiveRegistry.Static.SetValue(keyName, LastActiveTimeValueName, value.ToString("o", CultureInfo.InvariantCulture));
+                SetProperty(LastActiveTimeValueName, value.ToString("o", CultureInfo.InvariantCulture));
             }
         }
 
