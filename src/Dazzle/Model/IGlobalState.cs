@@ -8,7 +8,7 @@ namespace Dazzle.Model
     public interface IGlobalState
     {
         /// <summary>
-        /// Shows and clears the host's inactivity logoff toasts; may be null.
+        /// Shows and clears the host's inactivity logoff toasts; InactivityTimer calls it, so an account with an inactivity timeout needs one.
         /// </summary>
         IInactivityToastHandler InactivityToastHandler { get; }
     }
