@@ -30,10 +30,10 @@ namespace Dazzle.DeliveryServicesClient
             try
             {
                 // Initialize feature flag helper
-                SentryCrashReportingHelper.SentryCrashReporting.ldFeatureFlagHelper.Init("");
+                Obrotro.FeatureFlagsWrapper.FeatureFlagHelper.Init("");
 
                 // Is GACS support feature flag enabled
-                bool isGacsSupportEnabled = SentryCrashReportingHelper.SentryCrashReporting.ldFeatureFlagHelper.isAuthenticatedGACSSupportEnabled();
+                bool isGacsSupportEnabled = Obrotro.FeatureFlagsWrapper.FeatureFlagHelper.isAuthenticatedGACSSupportEnabled();
                 Tracer.Misc.Trace($"Is authenticated GACS support feature flag enabled: {isGacsSupportEnabled}.");
 
                 // If GACS support feature flag is not enabled
@@ -396,7 +396,7 @@ namespace Dazzle.DeliveryServicesClient
             {
                 Shared.ClientUrl clientUrl = new Shared.ClientUrl
                 {
-                    workspaceUrl = configUrlWithPort
+                    workspaceURL = configUrlWithPort
                 };
 
                 encodedClientUrl = Convert.ToBase64String(Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(clientUrl)));

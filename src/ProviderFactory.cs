@@ -7,6 +7,7 @@ using Dazzle.Model;
 using Dazzle.Model.Authentication;
 using Obrotro.DeliveryServices.Clients.AuthManager;
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 
 namespace Dazzle.DeliveryServicesClient
@@ -28,6 +29,11 @@ namespace Dazzle.DeliveryServicesClient
         private readonly IResourcesServiceUrlHelper urlHelper = null;
 
         public static ProviderFactory Static { get; private set; }
+
+        /// <summary>
+        /// The accounts created or loaded so far, by the full name of their registry key.
+        /// </summary>
+        public static ConcurrentDictionary<string, Provider> Accounts { get; } = new ConcurrentDictionary<string, Provider>();
 
         public static void InitStaticReference(IAuthManagerConnection authManagerConnection)
         {
@@ -76,7 +82,7 @@ namespace Dazzle.DeliveryServicesClient
                 // account.
                 var authenticatingWebService = Config.AuthmanLiteSupported && providerRegistryConfig.IsCloudAccount.HasValue && providerRegistryConfig.IsCloudAccount.Value || Config.IsUnifiedAuthenticationEnabled ? AMLAuthenticatingWeb : authenticatingWeb;
 
-                return new Provider(state, key, providerRegistryConfig, new DeliveryServicesSet(authenticatingWebService));
+                return Accounts[key.Name] = new Provider(state, key, providerRegistryConfig, new DeliveryServicesSet(authenticatingWebService));
             }
 
             // null means the IProviderFactory's Static reference should discard it
@@ -142,7 +148,7 @@ namespace Dazzle.DeliveryServicesClient
                     // Same selection as in Load, but from the argument, so the stored and live
                     // choices agree.
                     var authenticatingWebService = Config.AuthmanLiteSupported && isCloudAccount || Config.IsUnifiedAuthenticationEnabled ? AMLAuthenticatingWeb : authenticatingWeb;
-                    return new Provider(state, actualKey, cfg, new DeliveryServicesSet(authenticatingWebService));
+                    return Accounts[actualKey.Name] = new Provider(state, actualKey, cfg, new DeliveryServicesSet(authenticatingWebService));
                 }
 
             }

@@ -147,6 +147,8 @@ namespace StoreServer
                 case "Image" when parts.Length > 2:
                     var shown = _resources.FirstOrDefault(r => Thumbprint(r) == parts[1]);
                     return shown == null ? null : new Answer(200, Png.Create(int.Parse(parts[2]), Colour(shown)), "image/png");
+                case "gacs" when post && parts.Length == 2:
+                    return Gacs(parts[1], request, body);
                 case "resources" when parts.Length > 1 && (parts[1] == "v1" || parts[1] == "v2"):
                     return ResourceRoute(parts, parts[1] == "v1", request, body, baseUrl);
             }

@@ -22,7 +22,7 @@ namespace Obrotro.FeatureFlagsWrapper
     /// or the delegate is missing, or when the call throws. Callers therefore never see an
     /// exception from a failed native call.
     /// </summary>
-    static class FeatureFlagHelper
+    public static class FeatureFlagHelper
     {
         public const string CWARegistryLocation = @"Software\Obrotro\Install\ICA Client";
         public const string CWALaunchLocation = @"InstallFolder";
@@ -350,7 +350,7 @@ namespace Obrotro.FeatureFlagsWrapper
         /// registry path. The first handle that is not zero stops the search. Returns true once a
         /// library is loaded, even if some exports are missing.
         /// </summary>
-        private static bool Init(string path="")
+        public static bool Init(string path="")
         {
             try
             {

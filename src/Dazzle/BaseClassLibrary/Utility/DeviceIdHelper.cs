@@ -14,5 +14,10 @@ namespace Dazzle.BaseClassLibrary.Utility
         {
             LiveRegistry.Static.SetValue(KeyName, ValueName, deviceId);
         }
+
+        public string GetDeviceId()
+        {
+            return LiveRegistry.Static.GetValue(KeyName, ValueName) as string;
+        }
     }
 }

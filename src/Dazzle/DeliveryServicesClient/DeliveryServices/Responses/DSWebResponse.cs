@@ -64,6 +64,14 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         public Exception AmException { get; }
 
         /// <summary>
+        /// The message of AmException, or null for an answer.
+        /// </summary>
+        public string errorMsg
+        {
+            get { return AmException?.Message; }
+        }
+
+        /// <summary>
         /// The user cancelled the sign-in the request needed.
         /// </summary>
         public bool WasCancelled { get; }
