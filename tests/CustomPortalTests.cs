@@ -8,6 +8,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
     /// Custom portal accounts that CustomPortalProviderFactory creates and loads under the tests'
     /// own key, and the primary store the receiver shim stand-in reports.
     /// </summary>
+    [Collection("Process-wide settings")]
     public class CustomPortalTests : IClassFixture<StoreFixture>
     {
         private readonly StoreFixture store;

@@ -11,6 +11,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
     /// ServerSideSubscriptionSyncer with a Provider that ProviderFactory builds, against a store
     /// stand-in of each test's own; backups go to a temporary directory of the test's own.
     /// </summary>
+    [Collection("Process-wide settings")]
     public sealed class SyncTests : IDisposable
     {
         private readonly StoreFixture store = new StoreFixture();

@@ -155,6 +155,8 @@ namespace StoreServer
                     return shown == null ? null : new Answer(200, Png.Create(int.Parse(parts[2]), Colour(shown)), "image/png");
                 case "push":
                     return PushRoute(string.Join("/", parts.Skip(1)), request, response);
+                case "gacs" when post && parts.Length == 2:
+                    return Gacs(parts[1], request, body);
                 case "resources" when parts.Length > 1 && (parts[1] == "v1" || parts[1] == "v2"):
                     return ResourceRoute(parts, parts[1] == "v1", request, body, baseUrl);
             }
