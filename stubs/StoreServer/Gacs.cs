@@ -3,7 +3,6 @@
 // at gacs/public and after it at gacs/private, which takes only a secondary token this store issued.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
@@ -50,12 +49,7 @@ namespace StoreServer
                 new XElement("settings", new XAttribute("type", "object"), gacs.Elements("setting")
                     .Where(s => endpoint == "private" || (string)s.Attribute("auth") != "post")
                     .Select(s => new XElement((string)s.Attribute("name"), s.Value))));
-            var output = new MemoryStream();
-            using (var writer = JsonReaderWriterFactory.CreateJsonWriter(output, new UTF8Encoding(false)))
-            {
-                settings.WriteTo(writer);
-            }
-            return new Answer(200, output.ToArray(), "application/json");
+            return Json(settings);
         }
     }
 }

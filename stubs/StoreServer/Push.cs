@@ -12,8 +12,6 @@ namespace StoreServer
 {
     public partial class StoreServer
     {
-        private const string PushScheme = "ObrotroAuth ";
-
         /// <summary>
         /// Negotiated tokens, each with the "customer/instance" it was issued for.
         /// </summary>
@@ -47,7 +45,7 @@ namespace StoreServer
                     _pushTokens[response.Headers[TokenHeader]] = account;
                     return new Answer(200);
                 case "events/connect" when post:
-                    if (!authorization.StartsWith(PushScheme) || !_pushTokens.TryGetValue(authorization.Substring(PushScheme.Length), out string negotiated) || negotiated != account)
+                    if (!authorization.StartsWith(TokenScheme) || !_pushTokens.TryGetValue(authorization.Substring(TokenScheme.Length), out string negotiated) || negotiated != account)
                     {
                         return new Answer(401);
                     }
