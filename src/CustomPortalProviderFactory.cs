@@ -30,7 +30,7 @@ namespace Dazzle.DeliveryServicesClient
             int index = 0;
 
             IList<string> subkeyNames = parentKey.GetSubKeyNames();
-            while (subkeyNames.Contains(uniqueId))
+            while (subkeyNames.Contains(uniqueId, StringComparer.OrdinalIgnoreCase))
             {
                 index++;
                 uniqueId = baseid + index.ToString();

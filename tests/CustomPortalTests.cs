@@ -42,6 +42,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
             Assert.Equal(new[] { created.ID, "Portal", "https://portal.example/", "admin", "user@example", "https://gacs/public", "https://gacs/private", "trusted" },
                 new[] { loaded.ID, loaded.FriendlyName, loaded.ConfigURL, loaded.ConfiguredByAdministator, loaded.SourceAddress, loaded.GetPublicGACSSettingsEndpoint(), loaded.GetPrivateGACSSettingsEndpoint(), loaded.GetStoreAdditionAllowType() });
 
+            Assert.Equal("Portal1", Create("Portal").ID, ignoreCase: true);
             Assert.Null(Create("Plain", "http://portal.example/"));
             Assert.DoesNotContain("Plain", store.Stores.GetSubKeyNames());
             Assert.Null(CustomPortalProviderFactory.Static.Create(store, store.Stores, "Other", "https://portal.example/", "admin", isCustomPortal: false));
