@@ -43,6 +43,26 @@ namespace Dazzle.DeliveryServicesClient.Tests
         }
 
         [Fact]
+        public void AResourceTheSyncUnsubscribedLeavesNoBackupSoALaterStoreSubscriptionSurvives()
+        {
+            provider.SetPlaylists(StoreFixture.Refresh(provider)["Farm1.Word"], new[] { "Analysis" }, false);
+            var synced = StoreFixture.Refresh(provider);
+            var word = synced["Farm1.Word"];
+            var syncer = new ServerSideSubscriptionSyncer(provider, provider.ID);
+            syncer.NoteAllResourcesAreInSync(BackupMode.ClearMissingResources, synced.Values);
+            word.State = SubscriptionState.NotSubscribed;
+            word.Playlists = new List<string>();
+
+            syncer.SyncServer(false, synced.Values);
+
+            Assert.False(new SubscriptionBackupProvider(provider.ID).LoadBackup().ContainsBackupFor(word));
+            provider.SetPlaylists(StoreFixture.Refresh(provider)["Farm1.Word"], new[] { "Analysis" }, false);
+            word.MergeFromServerVersion(StoreFixture.Refresh(provider)["Farm1.Word"]);
+            syncer.SyncServer(false, synced.Values);
+            Assert.Equal(ServerSubscriptionState.Subscribed, StoreFixture.Refresh(provider)["Farm1.Word"].ServerState);
+        }
+
+        [Fact]
         public void SyncServerWritesPlaylistsChangedLocallyAndKeepsThoseChangedOnTheStore()
         {
             var syncer = new ServerSideSubscriptionSyncer(provider, provider.ID);

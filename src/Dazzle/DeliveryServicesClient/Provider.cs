@@ -273,6 +273,11 @@ namespace Dazzle.DeliveryServicesClient
         {
             var response = Send(() => services.DeleteSubscription(allowCredUi, FriendlyName, resource.SubscriptionUrl, null));
             SetStates(resource, SubscriptionState.NotSubscribed, response.ResourceState);
+            if (resource is Resource unsubscribed)
+            {
+                // The store drops the subscription's data with it, playlists included.
+                unsubscribed.ServerPlaylists = new List<string>();
+            }
         }
 
         /// <summary>
