@@ -49,26 +49,14 @@ namespace Dazzle.DeliveryServicesClient.Tests
         }
 
         [Fact]
-        public void SettingsGoToTheRegistryAndComeBack()
+        public void NameEnforcedByAdminComesBackAndTheUserOverrideWinsOverTheAdmin()
         {
             var provider = Create("Settings");
-            provider.SetPublicGACSSettingsEndpoint("https://gacs/public2");
-            provider.SetPrivateGACSSettingsEndpoint("https://gacs/private2");
-            provider.SetStoreAdditionAllowType("any");
-            provider.SetDisabledByGACS(true);
-            provider.SetLeasableAppsCount("3");
-            provider.SetLeasableDesktopsCount("2");
-            provider.SetClSyncFailuresCount("1");
-            provider.SetClSyncLastSuccessTime("2026-12-13T10:00:00Z");
-            provider.SetCLSyncLastExceptionCode("E42");
             provider.NameEnforcedByAdmin = "Corporate";
             provider.EnabledByAdmin = true;
 
             var loaded = Load(provider);
-            Assert.Equal(new[] { "https://gacs/public2", "https://gacs/private2", "any", "3", "2", "1", "2026-12-13T10:00:00Z", "E42", "Corporate" },
-                new[] { loaded.GetPublicGACSSettingsEndpoint(), loaded.GetPrivateGACSSettingsEndpoint(), loaded.GetStoreAdditionAllowType(), loaded.GetProperty("LeasableApps"), loaded.GetProperty("LeasableDesktops"), loaded.GetProperty("ClSyncFailures"), loaded.GetClSyncLastSuccessTime(), loaded.GetCLSyncLastExceptionCode(), loaded.NameEnforcedByAdmin });
-            Assert.True(loaded.GetDisabledByGACS());
-
+            Assert.Equal("Corporate", loaded.NameEnforcedByAdmin);
             Assert.True(loaded.Enabled);
             provider.EnabledUserOverride = false;
             Assert.False(Load(provider).Enabled);

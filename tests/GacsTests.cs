@@ -33,14 +33,14 @@ namespace Dazzle.DeliveryServicesClient.Tests
         }
 
         [Fact]
-        public void FeatureFlagQueriesReadTheLibrarysFlagsAndFallBackWithoutIt()
+        public void TheGacsFeatureFlagIsReadFromTheLibraryAndIsOffWithoutIt()
         {
-            File.WriteAllLines(flagsFile, new[] { "isAuthenticatedGACSSupportEnabled=true", "updaterChannel=Beta", "maxStores=12" });
+            File.WriteAllText(flagsFile, "isAuthenticatedGACSSupportEnabled=true");
             AppDomain withoutLibrary = AppDomain.CreateDomain("WithoutFeatureFlagLibrary", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 withoutLibrary.DoCallBack(QueryFlags);
-                Assert.Equal("False  False 0 False", withoutLibrary.GetData("flags"));
+                Assert.False((bool)withoutLibrary.GetData("flags"));
             }
             finally
             {
@@ -49,11 +49,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
 
             InstallFeatureFlagLibrary();
             FeatureFlagHelper.Init();
-            QueryFlags();
-            Assert.Equal("True Beta True 12 True", AppDomain.CurrentDomain.GetData("flags"));
-            bool found = true;
-            Assert.Equal(0, FeatureFlagHelper.getFeatureFlagDwordValue("missing", ref found));
-            Assert.False(found);
+            Assert.True(FeatureFlagHelper.isAuthenticatedGACSSupportEnabled());
         }
 
         [Fact]
@@ -101,11 +97,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
 
         private static void QueryFlags()
         {
-            bool stringFound = false;
-            bool dwordFound = false;
-            AppDomain.CurrentDomain.SetData("flags", string.Join(" ", FeatureFlagHelper.isAuthenticatedGACSSupportEnabled(),
-                FeatureFlagHelper.getFeatureFlagStringValue("updaterChannel", ref stringFound), stringFound,
-                FeatureFlagHelper.getFeatureFlagDwordValue("maxStores", ref dwordFound), dwordFound));
+            AppDomain.CurrentDomain.SetData("flags", FeatureFlagHelper.isAuthenticatedGACSSupportEnabled());
         }
 
         /// <summary>

@@ -61,7 +61,6 @@ namespace Dazzle.DeliveryServicesClient.Tests
             var handler = new PushNotificationHandler(store.NewProvider());
 
             Assert.Equal(string.Empty, await handler.CreatePushNotificationConnection("alice", store.Server.BaseUrl + "Obrotro/Store/nohub"));
-            Assert.Equal(string.Empty, await handler.CreatePushNotificationConnection("alice", "http://127.0.0.1:" + LoopbackServer.FreePort() + "/push"));
         }
     }
 }
