@@ -24,31 +24,39 @@ namespace Dazzle.DeliveryServicesClient
                 // not blocked. Being a background thread, it does not keep the app alive at exit.
                 new Thread(() =>
                 {
-                    var clientPath = ConfigUtils.GetIcaClientInstallPath();
-                    if (!string.IsNullOrEmpty(clientPath))
+                    // Errors here are on the background thread, out of reach of the catch below,
+                    // so they are logged here.
+                    try
                     {
-                        // Assumes the install path ends with a separator: "<install>\" becomes
-                        // "<install>\Receiver\CWAFeatureFlagUpdaterV2.exe". If that file is
-                        // missing, nothing runs.
-                        clientPath += "Receiver";
-
-                        string featureFlagUpdaterV2ExeFullPath = clientPath + FeatureFlagUpdaterProcess;
-                        if (File.Exists(featureFlagUpdaterV2ExeFullPath))
+                        var clientPath = ConfigUtils.GetIcaClientInstallPath();
+                        if (!string.IsNullOrEmpty(clientPath))
                         {
-                            // Disposing Process only releases its handle. The updater keeps
-                            // running and is not awaited.
-                            using (Process process = new Process())
+                            // Assumes the install path ends with a separator: "<install>\" becomes
+                            // "<install>\Receiver\CWAFeatureFlagUpdaterV2.exe". If that file is
+                            // missing, nothing runs.
+                            clientPath += "Receiver";
+
+                            string featureFlagUpdaterV2ExeFullPath = clientPath + FeatureFlagUpdaterProcess;
+                            if (File.Exists(featureFlagUpdaterV2ExeFullPath))
                             {
-                                // Configure the process using the StartInfo properties.
-                                process.StartInfo.UseShellExecute = false;
-                                process.StartInfo.FileName = featureFlagUpdaterV2ExeFullPath;
-                                process.StartInfo.CreateNoWindow = true;
-                                process.Start();
-                                Tracer.Misc.Trace("CWAFeatureFlagUpdaterV2.exe started successfully from path {0}", featureFlagUpdaterV2ExeFullPath);
+                                // Disposing Process only releases its handle. The updater keeps
+                                // running and is not awaited.
+                                using (Process process = new Process())
+                                {
+                                    // Configure the process using the StartInfo properties.
+                                    process.StartInfo.UseShellExecute = false;
+                                    process.StartInfo.FileName = featureFlagUpdaterV2ExeFullPath;
+                                    process.StartInfo.CreateNoWindow = true;
+                                    process.Start();
+                                    Tracer.Misc.Trace("CWAFeatureFlagUpdaterV2.exe started successfully from path {0}", featureFlagUpdaterV2ExeFullPath);
+                                }
                             }
                         }
                     }
-
+                    catch (Exception ex)
+                    {
+                        Tracer.Misc.Error(ex, "Error running CWAFeatureFlagUpdaterV2 process");
+                    }
                 })
                 { IsBackground = true }.Start();
             }

@@ -193,7 +193,7 @@ namespace Dazzle.DeliveryServicesClient
         {
             if (string.IsNullOrEmpty(launchUrl))
             {
-                throw new ArgumentException("Either launchUrl or retryUrl must be a valid absolute Uri, Invalid LaunchUrl:{0}", launchUrl);
+                throw new ArgumentException($"Either launchUrl or retryUrl must be a valid absolute Uri, Invalid LaunchUrl:{launchUrl}", nameof(launchUrl));
             }
 
         }

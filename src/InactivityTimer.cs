@@ -141,8 +141,9 @@ namespace Dazzle.DeliveryServicesClient
 
         void ElapsedToastHandler(object sender, ElapsedEventArgs e)
         {
-            // Disposed on its first tick, so the toast shows once per reset.
-            ToastTimerCleanUp();
+            // The timer that ticked is disposed on its first tick, so the toast shows once per
+            // reset; a newer one that Reset made meanwhile keeps running.
+            ((Timer)sender).Dispose();
             Tracer.Misc.Trace("InactivityTimer toast timer disposed and show inactivity Toast notification handler invoked");
             showInactivityToastEventHandler?.Invoke();
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Uris;
 using Dazzle.Model;
 using Xunit;
 
@@ -49,13 +50,18 @@ namespace Dazzle.DeliveryServicesClient.Tests
             string app = V2Resource("app1", "Notepad", "Application", "subscribed",
                 $"<cancellaunch>{Base}resources/v2/app1/cancellaunch</cancellaunch>"
                 + "<clmetadata><resourcekey>key1</resourcekey><leasesupported>true</leasesupported></clmetadata>");
-            string desktop = V2Resource("desk1", "Office Desk", "Desktop", "notsubscribed", "<supportsinspectconnection>false</supportsinspectconnection>");
+            string desktop = V2Resource("desk1", "Office Desk", "Desktop", "notsubscribed",
+                "<supportsinspectconnection>false</supportsinspectconnection><keywords><keyword>WFS</keyword></keywords>");
+            string sameTitle = V2Resource("app2", "Notepad", "Application", "subscribed", $"<cancellaunch>{Base}resources/v2/app2/cancellaunch</cancellaunch>");
 
-            var resources = new ResourceEnumerationResponse(Ok(V2Resources("success", app, desktop), "resources/v2")).Resources.ToArray();
+            var resources = new ResourceEnumerationResponse(Ok(V2Resources("success", app, desktop, sameTitle), "resources/v2")).Resources.ToArray();
 
             Assert.Equal(new Uri(Base + "resources/v2/app1/cancellaunch"), resources[0].LaunchCancelUrl);
             Assert.Equal(("key1", true, true), (resources[0].ResourceKey, resources[0].LeaseSupported, resources[0].SupportsInspectConnection));
             Assert.False(resources[1].SupportsInspectConnection);
+            Assert.Equal(ServerSubscriptionState.PreparationNeeded, resources[1].ServerState);
+            Assert.Equal(new Uri(Base + "resources/v2/app2/cancellaunch"), resources[2].LaunchCancelUrl);
+            Assert.False(ImageUri.TryCreate("http://127.0.0.1/", out _));
         }
 
         [Theory]
@@ -75,6 +81,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
         [Theory]
         [InlineData("NotLicensed", null, ResponseStatus.NotLicensed, null)]
         [InlineData("GeneralError", "Odd-Reason", ResponseStatus.GeneralError, "odd-reason")]
+        [InlineData("GeneralError", "max-per-entitlement-instances-exceeded", ResponseStatus.MaxPerEntitlementInstancesExceeded, null)]
         public void IcaLaunchFailureMapsErrorIds(string errorId, string extendedId, ResponseStatus expected, string errorCode)
         {
             string extended = extendedId == null ? "" : $"<extendedId>{extendedId}</extendedId>";

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Model;
 using Obrotro.Workspace.Client.SDK;
@@ -132,6 +133,10 @@ namespace Dazzle.DeliveryServicesClient.Tests
             Assert.Equal(store.Server.BaseUrl + "Obrotro/Store/logs", log.LogServerUrl);
             Assert.StartsWith("STA", log.StaTicket);
             Assert.Equal(string.Empty, log.GatewayUrl);
+
+            var ticketRequest = new CtxLogTicketServerRequest(Sso("logticket"), false);
+            ticketRequest.AddParameter("Version", "2");
+            Assert.Contains("<property key=\"Version\" value=\"2\" />", ticketRequest.Content);
         }
     }
 }

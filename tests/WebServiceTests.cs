@@ -53,6 +53,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
                     ContentType = ContentType.SubscriptionResult
                 };
                 request.Headers.Add("X-Custom", "value");
+                Assert.Equal(request.GetHashCode(), new DSWebRequest(request).GetHashCode());
 
                 DSWebResponse response = Service(flavour).SendAndReceive(request, false, "Store", server.BaseUri.ToString());
 

@@ -52,8 +52,9 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
-                    // Any WebException is swallowed and null is returned, so callers must handle a
-                    // null response; only receive failures are logged.
+                    // Any WebException comes back as a failure response; only receive failures
+                    // are logged.
+                    dsWebResponse = DSWebResponse.Failure(e, request.Uri);
                     var webExceptionStatus = e.Status;
                     if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
@@ -92,6 +93,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
+                    response = DSWebResponse.Failure(e, request.Uri);
                     var webExceptionStatus = e.Status;
                     if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
@@ -130,6 +132,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
+                    response = DSWebResponse.Failure(e, request.Uri);
                     var webExceptionStatus = e.Status;
                     if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
                     {

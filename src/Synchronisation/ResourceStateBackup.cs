@@ -133,9 +133,8 @@ namespace Dazzle.DeliveryServicesClient.Synchronisation
         {
             int result = IdWithinFarm != null ? IdWithinFarm.GetHashCode() : 0;
             result = (result*397) ^ SubscriptionState.GetHashCode();
-            // This hashes the list reference rather than its contents, so equal entries with
-            // separate lists can hash differently.
-            result = (result*397) ^ (Playlists != null ? Playlists.GetHashCode() : 0);
+            // The playlist count, not the list reference, so equal entries hash alike.
+            result = (result*397) ^ (Playlists != null ? Playlists.Count : 0);
             return result;
         }
     }

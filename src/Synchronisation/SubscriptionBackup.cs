@@ -186,8 +186,9 @@ namespace Dazzle.DeliveryServicesClient.Synchronisation
 
         public override int GetHashCode()
         {
+            // The entry count, not the dictionary reference, so equal backups hash alike.
             if (dictionary == null) return 0;
-            return dictionary.GetHashCode();
+            return dictionary.Count;
         }
         #endregion
     }

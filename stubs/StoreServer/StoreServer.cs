@@ -199,7 +199,7 @@ namespace StoreServer
                 case "recordlaunch" when post:
                     RecordedLaunches.Add(Id(resource) + ":" + request.Headers["Obrotro-TransactionId"]);
                     return new Answer(204);
-                case "poweroff" when post && resource.Attribute("poweroff") != null:
+                case "poweroff" when post && resource.Attribute("poweroff") != null && body.Contains("machinepoweroffparams"):
                     bool off = (string)resource.Attribute("poweroff") == "success";
                     if (off)
                     {

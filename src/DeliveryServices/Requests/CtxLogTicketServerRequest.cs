@@ -6,8 +6,8 @@ using Dazzle.DeliveryServicesClient.DeliveryServices;
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
 {
     /// <summary>
-    /// Log ticket request posted as XML to a ticket server; the body is built once, in the
-    /// constructor, from the ticket type and parameters it holds then.
+    /// Log ticket request posted as XML to a ticket server; the body is built in the constructor
+    /// from the ticket type and built again by each AddParameter call.
     /// </summary>
     public class CtxLogTicketServerRequest : DSWebRequest
     {
@@ -32,8 +32,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
             this.Method = HttpMethod.POST;
             this.Accept = new AcceptHeaderValue(ContentType.ServiceTicketResponse);
             this.ContentType = ContentType.ServiceTicketContentType;
-            // The body is fixed now, while Parameters is still empty; later AddParameter calls
-            // change the dictionary but not Content.
             this.Content = base.Content + CtxLogTicketServerRequest.GenerateXmlRequestBody(this.TicketType, this.Parameters);
         }
 
@@ -71,6 +69,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
             if (!string.IsNullOrEmpty(key))
             {
                 this.Parameters[key] = value ?? string.Empty;
+                this.Content = CtxLogTicketServerRequest.GenerateXmlRequestBody(this.TicketType, this.Parameters);
             }
         }
 

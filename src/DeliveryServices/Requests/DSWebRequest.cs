@@ -243,9 +243,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
                 result = (result * 397) ^ Method.GetHashCode();
                 // Timeout takes part as whole milliseconds, cast to int.
                 result = (result * 397) ^ (int)Timeout.TotalMilliseconds;
-                // The header collection contributes its own object hash, while Equals compares
-                // header values.
-                result = (result * 397) ^ (Headers != null ? Headers.GetHashCode() : 0);
+                // Only the header count takes part, as Equals compares header values by position.
+                result = (result * 397) ^ (Headers != null ? Headers.Count : 0);
                 return result;
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using Dazzle.BaseClassLibrary.Xml.Serialization;
 using Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects;
 
 namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
@@ -22,6 +23,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
             // at its None default.
             this.Method = HttpMethod.POST;
             this.Headers.Set("Content-Type", "application/vnd.obrotro.machinepoweroffparams+xml");
+            this.Content = XmlSerializerEx.Serialize(machinePowerOffParameters, ContentEncoding);
             // Throws when configUrl is null or not an absolute URI.
             this.ReferenceUri = new Uri(configUrl);
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Net;
+using Dazzle.Logger;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using System.Collections.Generic;
@@ -53,19 +55,25 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     }
                 case HttpStatusCode.BadRequest:
                     {
-                        // Requires a JSON body with detail, parameters and type; a missing key or
-                        // a non-JSON body throws out of the constructor.
-                        var error = JObject.Parse(Encoding.UTF8.GetString(Response.Content));
-                        badReqResponse = new BadRequestResponse();
-                        badReqResponse.detail = error["detail"].Value<string>();
-                        badReqResponse.parameters = new List<string>();
-                        foreach (var parameters in error["parameters"])
+                        // The status is set first, so a body that is not JSON or lacks a key
+                        // still leaves the error classified.
+                        Status = ResponseStatus.BadRequest;
+                        try
                         {
-                            badReqResponse.parameters.Add(parameters["property"].Value<string>());
+                            var error = JObject.Parse(Encoding.UTF8.GetString(Response.Content));
+                            badReqResponse = new BadRequestResponse();
+                            badReqResponse.detail = error["detail"].Value<string>();
+                            badReqResponse.parameters = new List<string>();
+                            foreach (var parameters in error["parameters"])
+                            {
+                                badReqResponse.parameters.Add(parameters["property"].Value<string>());
+                            }
+                            badReqResponse.type = error["type"].ToString();
                         }
-                        // Unlike the device response, Status is not set in this case, so it keeps
-                        // whatever the base class left.
-                        badReqResponse.type = error["type"].ToString();
+                        catch (Exception ex)
+                        {
+                            Tracer.DServices.Error(ex, "Failed to read the bad request body from {0}", Response.RequestUri);
+                        }
                         break;
                     }                    
                 case HttpStatusCode.Unauthorized:

@@ -53,8 +53,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         }
 
         /// <summary>
-        /// Returns null for null or empty input, empty strings for XML that fails to parse, and
-        /// otherwise a tuple where any missing key or value becomes an empty string.
+        /// Returns null for null or empty input, throws for XML that fails to parse, and otherwise
+        /// a tuple where any missing key or value becomes an empty string.
         /// </summary>
         private (string LogServerUrl, string StaTicket, string GatewayUrl)? ParseXmlResponse(string xmlResponse)
         {
@@ -86,10 +86,10 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             }
             catch (Exception ex)
             {
-                // Parse errors are written to the console and swallowed, so the caller's catch
-                // block never sees them.
+                // Parse errors are written to the console and passed on to the caller's catch,
+                // which marks the response as failed.
                 Console.WriteLine("Error parsing XML: " + ex.Message);
-                return (string.Empty, string.Empty, string.Empty);
+                throw;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Xml.XPath;
@@ -485,8 +486,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         static XslCompiledTransform subscriptionResponseTransform;
 
         /// <summary>
-        /// This flag is not locked, so two threads arriving at the same moment can each run Init;
-        /// each run rebuilds and replaces the transforms.
+        /// Init runs under the type's lock and checks this again, so threads arriving at the same
+        /// moment load the transforms once.
         /// </summary>
         static bool inited;
 
@@ -494,8 +495,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         /// Compiles the three stylesheets in order, so an exception leaves that transform and every
         /// later one null.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static void Init()
         {
+            if (inited)
+            {
+                return;
+            }
             try
             {
                 // setup the transforms once here

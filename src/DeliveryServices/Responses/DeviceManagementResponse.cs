@@ -1,4 +1,6 @@
+using System;
 using System.Net;
+using Dazzle.Logger;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Text;
@@ -54,18 +56,25 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     }
                 case HttpStatusCode.BadRequest:
                     {
-                        // The 400 body needs detail, parameters and type keys; each parameter
-                        // needs a property key, or parsing throws out of the constructor.
-                        var error = JObject.Parse(Encoding.UTF8.GetString(Response.Content));
-                        badReqResponse = new BadRequestResponse();
-                        badReqResponse.detail = error["detail"].Value<string>();
-                        badReqResponse.parameters = new List<string>();
-                        foreach (var parameters in error["parameters"])
-                        {
-                            badReqResponse.parameters.Add(parameters["property"].Value<string>());
-                        }
-                        badReqResponse.type = error["type"].ToString();
+                        // The status is set first, so a body that is not JSON or lacks a key
+                        // still leaves the error classified.
                         Status = ResponseStatus.BadRequest;
+                        try
+                        {
+                            var error = JObject.Parse(Encoding.UTF8.GetString(Response.Content));
+                            badReqResponse = new BadRequestResponse();
+                            badReqResponse.detail = error["detail"].Value<string>();
+                            badReqResponse.parameters = new List<string>();
+                            foreach (var parameters in error["parameters"])
+                            {
+                                badReqResponse.parameters.Add(parameters["property"].Value<string>());
+                            }
+                            badReqResponse.type = error["type"].ToString();
+                        }
+                        catch (Exception ex)
+                        {
+                            Tracer.DServices.Error(ex, "Failed to read the bad request body from {0}", Response.RequestUri);
+                        }
                         break;
                     }
                 case HttpStatusCode.Unauthorized:

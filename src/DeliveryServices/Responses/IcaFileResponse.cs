@@ -268,8 +268,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             }
             else if (extendIdDetail.Equals("max-per-entitlement-instances-exceeded", StringComparison.OrdinalIgnoreCase))
             {
-                // A per-entitlement limit is reported as the same status as session-limit-reached.
-                SetErrorStatus(ResponseStatus.SessionLimitExceeded);
+                SetErrorStatus(ResponseStatus.MaxPerEntitlementInstancesExceeded);
             }
             else if (extendIdDetail.Equals("application-disabled", StringComparison.OrdinalIgnoreCase))
             {

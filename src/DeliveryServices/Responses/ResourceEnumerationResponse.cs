@@ -165,11 +165,11 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     }
                 }
 
-                // The second pass matches resources by title, ignoring case, and the first match
-                // wins; two resources with the same name both update only the first.
+                // The second pass matches resources by id, so resources that share a title each
+                // get their own values.
                 foreach (XmlElement xmlResource in xmlDocument.DocumentElement!)
                 {
-                    var resourceNameFromXML = Utils.GetChildByTagName(xmlResource, "title")!.InnerText;
+                    var resourceIdFromXML = Utils.GetChildByTagName(xmlResource, "id")?.InnerText;
                     var cancelAppLaunchUrl = "";
                     if (Utils.GetChildByTagName(xmlResource, "cancellaunch") != null)
                     {
@@ -202,23 +202,23 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                         supportsInspectConnection = string.Empty;
                     }
 
-                    // A title with no converted resource, such as one the converter dropped, is
+                    // An id with no converted resource, such as one the converter dropped, is
                     // skipped.
-                    if (resources.FirstOrDefault(r => r.FriendlyName.Equals(resourceNameFromXML, System.StringComparison.OrdinalIgnoreCase)) != null)
+                    if (resources.FirstOrDefault(r => r.IdWithinFarm == resourceIdFromXML) != null)
                     {
                         if (!string.IsNullOrEmpty(cancelAppLaunchUrl))
                         {
                             // new Uri throws on a relative or malformed value, and that throw
                             // fails the whole enumeration.
                             resources.
-                                FirstOrDefault(r => r.FriendlyName.Equals(resourceNameFromXML, System.StringComparison.OrdinalIgnoreCase)).
+                                FirstOrDefault(r => r.IdWithinFarm == resourceIdFromXML).
                                     LaunchCancelUrl = new System.Uri(cancelAppLaunchUrl);
                         }
                         
                         if (!string.IsNullOrEmpty(vdaShutdownUrl))
                         {
                             resources.
-                                FirstOrDefault(r => r.FriendlyName.Equals(resourceNameFromXML, System.StringComparison.OrdinalIgnoreCase)).
+                                FirstOrDefault(r => r.IdWithinFarm == resourceIdFromXML).
                                     PoweroffUrl = new System.Uri(vdaShutdownUrl);
                         }
 
@@ -229,13 +229,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                             bool inspectConnectionBoolVal = true;
                             bool.TryParse(supportsInspectConnection, out inspectConnectionBoolVal);
                             resources.
-                                FirstOrDefault(r => r.FriendlyName.Equals(resourceNameFromXML, System.StringComparison.OrdinalIgnoreCase)).
+                                FirstOrDefault(r => r.IdWithinFarm == resourceIdFromXML).
                                     SupportsInspectConnection = inspectConnectionBoolVal;
                         }
                         else
                         {
                             resources.
-                                FirstOrDefault(r => r.FriendlyName.Equals(resourceNameFromXML, System.StringComparison.OrdinalIgnoreCase)).
+                                FirstOrDefault(r => r.IdWithinFarm == resourceIdFromXML).
                                     SupportsInspectConnection = true;
                         }
                     }

@@ -21,8 +21,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 
         public static ServerSubscriptionState FromDto(SubscriptionStatusDto? dto, WorkflowTypes workflowTypes)
         {
-            // A missing DTO counts as NotSubscribed, but a DTO NotSubscribed maps to Unsubscribed,
-            // which IsNotSubscribed does not treat as not subscribed.
+            // A missing DTO counts as NotSubscribed; a DTO NotSubscribed maps to Unsubscribed.
             var dazzleModelResourceEnumerationStatus = dto.HasValue ? stateMap[dto.Value] : ServerSubscriptionState.NotSubscribed;
             return FromStateAndWorkflowFlags(dazzleModelResourceEnumerationStatus, workflowTypes);
         }
@@ -46,7 +45,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
 
         private static bool IsNotSubscribed(ServerSubscriptionState resourceState)
         {
-            return resourceState == ServerSubscriptionState.Unknown || resourceState == ServerSubscriptionState.NotSubscribed;
+            return resourceState == ServerSubscriptionState.Unknown || resourceState == ServerSubscriptionState.NotSubscribed
+                || resourceState == ServerSubscriptionState.Unsubscribed;
         }
         private static readonly Dictionary<SubscriptionStatusDto, ServerSubscriptionState> stateMap =
             new Dictionary<SubscriptionStatusDto, ServerSubscriptionState>

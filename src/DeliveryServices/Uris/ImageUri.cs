@@ -41,10 +41,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Uris
                 }
 
                 var imageUri = new ImageUri(uri);
-                // Returns true with a null outUri when the URI parses but has no thumbprint, so
-                // callers must check outUri as well as the result.
                 outUri = imageUri.HasThumbprint ? imageUri : null;
-                return true;
+                return outUri != null;
             }
             catch
             {

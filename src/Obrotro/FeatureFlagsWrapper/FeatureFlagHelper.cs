@@ -169,9 +169,9 @@ namespace Obrotro.FeatureFlagsWrapper
         /// Only System32 is searched for kernel32 itself. The path passed in decides where the
         /// feature-flag library is loaded from.
         /// </summary>
-        [DllImport("kernel32", SetLastError = true)]
+        [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        static extern IntPtr LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string lpFileName);
+        static extern IntPtr LoadLibrary([MarshalAs(UnmanagedType.LPWStr)] string lpFileName);
 
         /// <summary>
         /// Export names are narrow strings, so the name is marshalled as ANSI. ExactSpelling stops

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace Obrotro.DeliveryServices.ResourcesCommon.Contract.DataTransferObjects
 {
     /// <summary>
-    /// Parameters of a machine power off request. The request carries none of them in its body, so
+    /// Parameters of a machine power off request, serialized as its body. None are sent yet, so
     /// the type has no members.
     /// </summary>
     [Serializable]
