@@ -1,6 +1,8 @@
 /* Stands in for kernel32.dll's LoadLibraryW and GetProcAddress, as FeatureFlagHelper calls them:
-   a library is loaded by its UTF-16 file path with dlopen and an export is looked up with dlsym. */
+   a library is loaded by its UTF-16 file path, turned into UTF-8 with iconv, with dlopen and an
+   export is looked up with dlsym. */
 #include <dlfcn.h>
+#include <iconv.h>
 #include <stdlib.h>
 
 void *LoadLibraryW(const unsigned short *lpFileName)
@@ -10,40 +12,13 @@ void *LoadLibraryW(const unsigned short *lpFileName)
     {
         length++;
     }
-    unsigned char *path = malloc(length * 3 + 1);
-    unsigned char *out = path;
-    for (size_t i = 0; i < length; i++)
-    {
-        unsigned long c = lpFileName[i];
-        if (c >= 0xD800 && c < 0xDC00 && i + 1 < length)
-        {
-            c = 0x10000 + ((c - 0xD800) << 10) + (lpFileName[++i] - 0xDC00);
-        }
-        if (c < 0x80)
-        {
-            *out++ = (unsigned char)c;
-        }
-        else if (c < 0x800)
-        {
-            *out++ = 0xC0 | (c >> 6);
-            *out++ = 0x80 | (c & 0x3F);
-        }
-        else if (c < 0x10000)
-        {
-            *out++ = 0xE0 | (c >> 12);
-            *out++ = 0x80 | ((c >> 6) & 0x3F);
-            *out++ = 0x80 | (c & 0x3F);
-        }
-        else
-        {
-            *out++ = 0xF0 | (c >> 18);
-            *out++ = 0x80 | ((c >> 12) & 0x3F);
-            *out++ = 0x80 | ((c >> 6) & 0x3F);
-            *out++ = 0x80 | (c & 0x3F);
-        }
-    }
+    size_t inLeft = length * 2, outLeft = length * 4;
+    char *in = (char *)lpFileName, *path = malloc(outLeft + 1), *out = path;
+    iconv_t converter = iconv_open("UTF-8", "UTF-16LE");
+    iconv(converter, &in, &inLeft, &out, &outLeft);
+    iconv_close(converter);
     *out = 0;
-    void *module = dlopen((const char *)path, RTLD_NOW);
+    void *module = dlopen(path, RTLD_NOW);
     free(path);
     return module;
 }
