@@ -106,7 +106,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             int code = (int)status;
             // 1000 is the fetch layer's generic code; it goes to ClassifyWinHttpError and lands in
             // the default GeneralError branch unless it matches a listed constant.
-            return code == 1000
+            return code == DSWebResponse.GenericFetchError
                 || Array.Exists(HTTPFetchConstants.CommonWinHttpErrorCodes, c => c == code);
         }
 

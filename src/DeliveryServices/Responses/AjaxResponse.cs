@@ -94,7 +94,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     Status = Responses.ResponseStatus.ServiceUnavailable;
                     Tracer.DServices.Error("ProcessAjaxResponse returned serviceUnavailable error with Status = {0}", Response.Status);
                 }
-                else if (Response.Status.ToString() == 1000.ToString())
+                else if (Response.Status.ToString() == DSWebResponse.GenericFetchError.ToString())
                 {
                     Success = false;
                     Status = Responses.ResponseStatus.RequestTimeout;

@@ -18,7 +18,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         /// <summary>
         /// Status of a failure that gives no code and no network error to take one from.
         /// </summary>
-        private const int GenericFetchError = 1000;
+        internal const int GenericFetchError = 1000;
 
         /// <summary>
         /// A comma that starts the next cookie, "name=" following it.
