@@ -32,9 +32,7 @@ namespace Dazzle.DeliveryServicesClient
                 // name and value.
                 request.Headers.Add(string.Format("X-Obrotro-Athena-Auth-Domain:{0}", this._cemSsoData.AuthDomain));
 
-                Dazzle.DeliveryServicesClient.DeliveryServices.Responses.DSWebResponse response = this._dservices.SendReceiveWithToken(request, true, ref secondaryToken);
-
-                return response;
+                return this._dservices.SendReceiveWithToken(request, true, ref secondaryToken);
             }
 
             return null;

@@ -252,7 +252,7 @@ namespace Dazzle.DeliveryServicesClient
             // through the caller's reference are seen by both.
             this.RegistryConfig = RegistryConfig;
 
-            Settings = new ProviderSettings((string)null);
+            Settings = new ProviderSettings(null);
 
         }
 

@@ -53,7 +53,7 @@ namespace Dazzle.DeliveryServicesClient
                         // Fresh while younger than the window. Example: window 24, updated 10
                         // hours ago, the cache is returned; at 25 hours the cloud is asked. A
                         // window of zero or less never serves the cache.
-                        if ((DateTime.Now - Convert.ToDateTime(cacheLastUpdated)) < TimeSpan.FromHours(minimumLeasePropertiesFrequencyInHours))
+                        if ((DateTime.Now - cacheLastUpdated) < TimeSpan.FromHours(minimumLeasePropertiesFrequencyInHours))
                         {
                             Tracer.ConnectionLeasing.Trace("Provider:GetLeasePropertiesResponse Reading from Cache");
                             // A cached envelope with null properties is not served even when

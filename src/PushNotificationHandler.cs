@@ -87,17 +87,15 @@ namespace Dazzle.DeliveryServicesClient
             string connectionId = string.Empty;
             try
             {
-                string fixtoken = null;
                 string token;
                 // The token filled in here is the secondary token from the negotiate response and
                 // is only used when the status is OK.
                 var response = GetPushNotificationConnectionEndPoint(SignalRHubConnectionEndPoint, userId, out token);
                 if (response?.Status == HttpStatusCode.OK)
                 {
-                    fixtoken = token;
                     // The connection expects the token prefixed with the ObrotroAuth scheme name
                     // and a space.
-                    string fixedToken = "ObrotroAuth " + fixtoken;
+                    string fixedToken = "ObrotroAuth " + token;
                     connectionId = await CheckAndCreatePresistentConnection(SignalRHubConnectionEndPoint, fixedToken);
                 }
                 else

@@ -53,8 +53,7 @@ namespace Dazzle.DeliveryServicesClient
 
                     SessionEnumerationResponse response = _deliveryServices.EnumerateSessions(allowCredUi, _parentProvider.FriendlyName, baseServiceUri, parameters);
 
-                    IEnumerable<SessionDto> querySession = response.Sessions;
-                    sessions = querySession.ToList();
+                    sessions = response.Sessions.ToList();
 
                     return response.Status;
                 }

@@ -68,8 +68,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 {
                     // Any WebException is swallowed and null is returned; only receive failures
                     // are logged.
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning(string.Format("Receive failure when trying to contact url {0}. Namely, {1}", request.GetTranslatedUrl(), strRefURL));
                     }
@@ -101,8 +100,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
                     }
@@ -138,8 +136,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
                     }
@@ -165,8 +162,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         {
             try
             {
-                DSWebResponse dsWebReponse = _webService.GetSecondaryToken(request, allowCredUi, ref secondaryToken);
-                return dsWebReponse;
+                return _webService.GetSecondaryToken(request, allowCredUi, ref secondaryToken);
             }
             catch (ConnectionException cE)
             {
@@ -194,8 +190,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         {
             try
             {
-                var dsWebReponse = _webService.SendAndReceiveWithToken(request, allowCredUi, ref secondaryToken);
-                return dsWebReponse;
+                return _webService.SendAndReceiveWithToken(request, allowCredUi, ref secondaryToken);
             }
             catch (ConnectionException cE)
             {

@@ -55,8 +55,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                     // Any WebException comes back as a failure response; only receive failures
                     // are logged.
                     dsWebResponse = DSWebResponse.Failure(e, request.Uri);
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
                     }
@@ -94,8 +93,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 catch (System.Net.WebException e)
                 {
                     response = DSWebResponse.Failure(e, request.Uri);
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
                     }
@@ -133,8 +131,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 catch (System.Net.WebException e)
                 {
                     response = DSWebResponse.Failure(e, request.Uri);
-                    var webExceptionStatus = e.Status;
-                    if (webExceptionStatus == System.Net.WebExceptionStatus.ReceiveFailure)
+                    if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
                     }
@@ -183,8 +180,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         {
             try
             {
-                DSWebResponse dsWebReponse = _webService.SendAndReceiveWithToken(request, allowCredUi, ref secondaryToken);
-                return dsWebReponse;
+                return _webService.SendAndReceiveWithToken(request, allowCredUi, ref secondaryToken);
             }
             catch (ConnectionException cE)
             {
@@ -207,8 +203,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         {
             try
             {
-                DSWebResponse dsWebReponse = _webService.GetSecondaryToken(request, allowCredUi, ref secondaryToken);
-                return dsWebReponse;
+                return _webService.GetSecondaryToken(request, allowCredUi, ref secondaryToken);
             }
             catch (ConnectionException cE)
             {

@@ -53,7 +53,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }               
 				catch(WebException e)
 				{
-					var r = e.Status;
 					dsWebResponse = DSWebResponse.Failure(e, request.Uri);
 				}
 				return dsWebResponse;

@@ -410,7 +410,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 else if (dwsRequest.Headers["Content-Type"] == null)
                 {
-                    amRequest.AddHeader(HttpRequestHeader.ContentType, "text/plain".ToString());
+                    amRequest.AddHeader(HttpRequestHeader.ContentType, "text/plain");
                 }
             }
         }

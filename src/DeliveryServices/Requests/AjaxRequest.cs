@@ -18,7 +18,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
             Enum.TryParse<HttpMethod>(method.ToUpperInvariant(), out var enumMethod);
             Method = enumMethod;
             // packedHeaders must contain Accept or this throws KeyNotFoundException.
-            Accept = (AcceptHeaderValue) Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.ConvertAndCreateContentTypeIfAbsent(
+            Accept = Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.ConvertAndCreateContentTypeIfAbsent(
                 packedHeaders["Accept"]);
             Content = data;
             // Every packed header is copied, Accept included.

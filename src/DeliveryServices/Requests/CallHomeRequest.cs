@@ -36,7 +36,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
             Headers.Add("Obrotro-TransactionId", System.Guid.NewGuid().ToString());
 
             Content = jsonPayload;
-            Accept = (AcceptHeaderValue) Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.Json;
+            Accept = Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.Json;
         }
 
         public override string ToString()

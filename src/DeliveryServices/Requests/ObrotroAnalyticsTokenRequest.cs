@@ -13,7 +13,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
         {
             Method = HttpMethod.POST;
             ContentType = Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.CASTicketResponse;
-            Accept = (AcceptHeaderValue) Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.CASTicketResponse;
+            Accept = Dazzle.DeliveryServicesClient.DeliveryServices.ContentType.CASTicketResponse;
         }
 
         public override string ToString()

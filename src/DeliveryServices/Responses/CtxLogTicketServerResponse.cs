@@ -32,7 +32,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             try
             {
                 byte[] content = Response.Content;
-                var headers = Response.Headers;
                 string xmlResponse = System.Text.Encoding.UTF8.GetString(content);
                 (string LogServerUrl, string StaTicket, string GatewayUrl)? values = ParseXmlResponse(xmlResponse);
                 // A null result comes only from empty content, and in that case the properties

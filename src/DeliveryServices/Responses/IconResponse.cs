@@ -14,8 +14,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         protected override void ProcessSuccessResponse()
         {
             // The bytes are stored as received, and no check is made that they form a valid icon.
-            var newIcon = this.Response.Content;
-            IconBytes = newIcon;
+            IconBytes = this.Response.Content;
         }
 
         protected override void ProcessFailureResponse()

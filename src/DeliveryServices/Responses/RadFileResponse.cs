@@ -44,8 +44,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             try
             {
                 // Uses Deserialize rather than the DeserializeEx that the power-off reply uses.
-                var dto = XmlSerializerEx.Deserialize<AppServerData.LaunchResultDto>(httpResponse.Content);
-                return dto;
+                return XmlSerializerEx.Deserialize<AppServerData.LaunchResultDto>(httpResponse.Content);
             }
             catch (Exception exception)
             {

@@ -31,7 +31,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             // A 204 reply has no body, so ResponseBytes stays null. Callers must treat null as
             // success with no data.
             if (Response.Status != HttpStatusCode.NoContent)
-                ResponseBytes = (byte[])Response.Content;
+                ResponseBytes = Response.Content;
 
             Tracer.DServices.Trace("RecordLaunchUrl succeeded with response status code : {0}", Response.Status);        
         }
