@@ -19,9 +19,8 @@ namespace Dazzle.DeliveryServicesClient
             // UnknownSessionCreationFailure.
             var cancelled = authenticationException.AuthenticationResult == Obrotro.DeliveryServices.Clients.AuthManager.AuthenticationResult.Cancelled
                 || authenticationException.AuthenticationResult == Obrotro.DeliveryServices.Clients.AuthManager.AuthenticationResult.UserCancelled;
-            var error = new CommsError(parentProvider, $"Authentication failed: {authenticationException.AuthenticationResult.ToString()}",
+            return new CommsError(parentProvider, $"Authentication failed: {authenticationException.AuthenticationResult.ToString()}",
                 ToCredentialsFailure(authenticationException.AuthenticationResult), authenticationException, cancelled);
-            return error;
         }
 
         /// <summary>
@@ -118,13 +117,13 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         public static Exception ConvertAMLResponseToException(IBasicDeliveryWebServiceWithToken dws, IAMLResponse amlResponse, string url, ref bool wasCancelled)
         {
-            int ampErrorCode;
-            // The TryParse result is ignored: a missing or non-numeric code leaves ampErrorCode at
+            int amlErrorCode;
+            // The TryParse result is ignored: a missing or non-numeric code leaves amlErrorCode at
             // 0, which reaches the default branch.
-            int.TryParse(amlResponse.ErrorCode, out ampErrorCode);
+            int.TryParse(amlResponse.ErrorCode, out amlErrorCode);
             
             CommsError error;
-            switch (ampErrorCode)
+            switch (amlErrorCode)
             {
                 // Code 6 counts as a cancellation only while a silent login is in progress;
                 // otherwise it is reported as a default-account failure and wasCancelled stays

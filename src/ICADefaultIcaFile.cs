@@ -30,7 +30,7 @@ namespace Dazzle.DeliveryServicesClient
         private readonly string _logPrefix;
         private readonly IProvider _parentProvider;
         private bool _bIsParamAvailable = false;
-        private string _strJasonLaunchParam = "";
+        private string _jsonLaunchParam = "";
 
         public IcaProvider(IIcaService icaWebService, string logPrefix, IProvider provider)
         {
@@ -74,20 +74,20 @@ namespace Dazzle.DeliveryServicesClient
             }
         }
 
-        public bool SetLaunchParam(String strJasonLaunchParam)
+        public bool SetLaunchParam(String jsonLaunchParam)
         {
-            Dazzle.Logger.Tracer.DServices.Trace("IcaProvider -- SetLaunchParam -- Launch patameter is : {0}", strJasonLaunchParam);
+            Dazzle.Logger.Tracer.DServices.Trace("IcaProvider -- SetLaunchParam -- Launch patameter is : {0}", jsonLaunchParam);
             // Only "" clears the parameter. Null is stored as available; parsing then fails and is
             // logged, and the launch goes ahead without ShareFileData. Always returns true.
-            if ("" != strJasonLaunchParam)
+            if ("" != jsonLaunchParam)
             {
                 _bIsParamAvailable = true;
-                _strJasonLaunchParam = strJasonLaunchParam;
+                _jsonLaunchParam = jsonLaunchParam;
             }
             else
             {
                 _bIsParamAvailable = false;
-                _strJasonLaunchParam = "";
+                _jsonLaunchParam = "";
             }
             return true;
         }
@@ -116,11 +116,10 @@ namespace Dazzle.DeliveryServicesClient
                     if (_bIsParamAvailable)
                     {
                         String strShareFileData = "";
-                        List<LaunchParam> Convert =new List<LaunchParam>();
-                        Convert =  JsonConvert.DeserializeObject<List<LaunchParam>>(_strJasonLaunchParam);
-                        if (Convert.Count > 0)
+                        List<LaunchParam> parsedLaunchParams = JsonConvert.DeserializeObject<List<LaunchParam>>(_jsonLaunchParam);
+                        if (parsedLaunchParams.Count > 0)
                         {
-                            strShareFileData = Convert.ElementAt(0).ShareFileData;
+                            strShareFileData = parsedLaunchParams.ElementAt(0).ShareFileData;
                         }
                         
                         launchParams.ShareFileData = strShareFileData;
@@ -166,7 +165,7 @@ namespace Dazzle.DeliveryServicesClient
         private static ReceiverLaunchParametersDto GetIcaLaunchParams()
         {
             // Values are captured per call, so StartIfdcd marks when this request was built.
-            var launchParams = new ReceiverLaunchParametersDto
+            return new ReceiverLaunchParametersDto
             {
                 ClientName = Environment.MachineName,
                 ClientAddress = HostIPAddr.GetClientIPAddress(),
@@ -175,7 +174,6 @@ namespace Dazzle.DeliveryServicesClient
                 ShowDesktopViewer = Config.UseDesktopViewer,
                 StartIfdcd = getCurrentTimeSinceEpoch()
             };
-            return launchParams;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Dazzle.DeliveryServicesClient
         /// needs at least 5 so it can fire 3 minutes before logoff.
         /// </summary>
         const double minimumConfiguredInactivityTimeoutInMinutes = 1.0;
-        const double minimumTimeout = 5.0;
+        const double minimumTimeoutForToastInMinutes = 5.0;
 
         private Timer timer;
         private Timer toastShowTimer;
@@ -118,7 +118,7 @@ namespace Dazzle.DeliveryServicesClient
 
                     // With a 10-minute timeout, logoff fires at 600000 ms and the toast at 420000
                     // ms. Below 5 minutes no toast is shown.
-                    if (interval >= minimumTimeout)
+                    if (interval >= minimumTimeoutForToastInMinutes)
                     {
                         toastShowTimer = new Timer(intervalInMs - (3 * 60000)); // In milliseconds to sendtoast before the inactivity timeout
                         toastShowTimer.Elapsed += ElapsedToastHandler;

@@ -45,11 +45,10 @@ namespace Dazzle.DeliveryServicesClient
         public ProviderFactory(IAuthManagerConnection authManagerConnection)
         {
             authenticatingWeb = new AuthenticatingAuthManDeliveryWebService(authManagerConnection, new BasicAuthManDeliveryWebService());   
-            var dssj2ee = new DeliveryServicesSet(authenticatingWeb);
 
             // Used only for URL checks, always through the AuthManager-backed service regardless
             // of account type.
-            this.urlHelper = new ResourcesServiceUrlHelper(dssj2ee);
+            this.urlHelper = new ResourcesServiceUrlHelper(new DeliveryServicesSet(authenticatingWeb));
 
             if (Config.AuthmanLiteSupported)
             {

@@ -33,13 +33,13 @@ namespace Dazzle.DeliveryServicesClient
 
             // ssoUrl must be set and absolute here, or the Uri constructor throws;
             // SendSaasContextInformation checks only that it is non-empty.
-            DSWebRequest DoneTimeTokenRequest = new(new Uri(ssoUrl));
-            DoneTimeTokenRequest.Method = HttpMethod.POST;
-            DoneTimeTokenRequest.Content = contentUrl;
+            DSWebRequest oneTimeTokenRequest = new(new Uri(ssoUrl));
+            oneTimeTokenRequest.Method = HttpMethod.POST;
+            oneTimeTokenRequest.Content = contentUrl;
             // The header is passed as one "name:value" string.
-            DoneTimeTokenRequest.Headers.Add("X-Obrotro-Athena-Auth-Domain:" + AuthDomain);
+            oneTimeTokenRequest.Headers.Add("X-Obrotro-Athena-Auth-Domain:" + AuthDomain);
 
-            DSWebResponse dsWebResponse = services.SendReceiveWithToken(DoneTimeTokenRequest, allowCredUI, ref tempToken);
+            DSWebResponse dsWebResponse = services.SendReceiveWithToken(oneTimeTokenRequest, allowCredUI, ref tempToken);
 
             if (dsWebResponse.Status == HttpStatusCode.OK)
             {

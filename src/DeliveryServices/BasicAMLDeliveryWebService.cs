@@ -158,7 +158,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                     // Content-Type header value; by default, ASP.NET Web API expects the content to be either XML or JSON, and
                     // returns an HTTP 415 Unsupported Media Type error code if the request has non-empty content with some other specified
                     // content-type and the content cannot be deserialized based upon this content-type.
-                    dictHeaders.Add("Content-Type", @"text/plain".ToString());
+                    dictHeaders.Add("Content-Type", "text/plain");
                 }
 
                 // Accept and the app-protection header follow the same rule: defaults are added
@@ -366,13 +366,11 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
 
                 if (String.IsNullOrEmpty(authmanLiteResponse.ErrorCode))
                 {
-                    DSWebResponse serviceResponse = ParseResponseFromURL(authmanLiteResponse.Response, String.Empty, referenceUri);
-                    return serviceResponse;
+                    return ParseResponseFromURL(authmanLiteResponse.Response, String.Empty, referenceUri);
                 }
                 else
                 {
-                    DSWebResponse errorResponse = ReturnErrorAsException(authmanLiteResponse, referenceUri);
-                    return errorResponse;
+                    return ReturnErrorAsException(authmanLiteResponse, referenceUri);
                 }
             }
             catch (Exception e)
@@ -409,8 +407,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 string contentType = headers[HttpResponseHeader.ContentType];
 
                 Uri responseUri = SafeCreateUri(requestUrl);
-                DSWebResponse success = DSWebResponse.Success(statusCode, receiveBuffer, contentType, responseUri, headers, token);
-                return success;
+                return DSWebResponse.Success(statusCode, receiveBuffer, contentType, responseUri, headers, token);
             }
             catch (Exception ex)
             {
@@ -433,13 +430,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
             }
             else
             {
-                string StCode="\"statusCode\": ";
+                string statusCodeKey="\"statusCode\": ";
                 // Finds the first "statusCode": key, which must have exactly one space after the
                 // colon, and takes the next 3 characters; "statusCode": 401 gives "401".
-                Int32 sct = response.Response.IndexOf(StCode, StringComparison.OrdinalIgnoreCase);
+                Int32 statusCodeKeyIndex = response.Response.IndexOf(statusCodeKey, StringComparison.OrdinalIgnoreCase);
                 // Substring throws if fewer than 3 characters follow; that exception reaches the
                 // caller's catch.
-                if (sct >= 0) { stCode = response.Response.Substring(sct + StCode.Length, 3); }
+                if (statusCodeKeyIndex >= 0) { stCode = response.Response.Substring(statusCodeKeyIndex + statusCodeKey.Length, 3); }
             }
             Exception e = CommsErrorConverter.ConvertAMLResponseToException(this, response, url, ref success);
 

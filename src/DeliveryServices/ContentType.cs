@@ -208,13 +208,13 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
             }
             // Linear, case-sensitive, ordinal search in registration order; the first instance
             // with equal text wins.
-            foreach (ContentType otype in KnownTypes)
+            foreach (ContentType knownType in KnownTypes)
             {
                 // Unknown and None both print "<no type>", so the text "<no type>" resolves to
                 // whichever of them registered first, here None.
-                if (otype.ToString().Equals(type))
+                if (knownType.ToString().Equals(type))
                 {
-                    return otype;
+                    return knownType;
                 }
             }
             // Unknown means the text matched no registered type.

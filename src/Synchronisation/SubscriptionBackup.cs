@@ -47,7 +47,7 @@ namespace Dazzle.DeliveryServicesClient.Synchronisation
         /// Throws KeyNotFoundException when the resource has no entry; check ContainsBackupFor
         /// first.
         /// </summary>
-        public ResourceStateBackup this[Resource index] { get { return dictionary[index.IdWithinFarm]; } }
+        public ResourceStateBackup this[Resource resource] { get { return dictionary[resource.IdWithinFarm]; } }
         public List<ResourceStateBackup> BackupValues
         {
             get
@@ -115,19 +115,18 @@ namespace Dazzle.DeliveryServicesClient.Synchronisation
 
         void AddOrReplace(Resource newResource)
         {
-            ResourceStateBackup resource;
+            ResourceStateBackup mergedBackup;
             if (dictionary.ContainsKey(newResource.IdWithinFarm))
             {
-                var oldResource = dictionary[newResource.IdWithinFarm];
+                var oldBackup = dictionary[newResource.IdWithinFarm];
                 // Merging with the old entry keeps its state and conflicting playlists while the
                 // two sides still disagree.
-                resource = new ResourceStateBackup(oldResource, newResource);
-                dictionary[newResource.IdWithinFarm] = resource;
+                mergedBackup = new ResourceStateBackup(oldBackup, newResource);
+                dictionary[newResource.IdWithinFarm] = mergedBackup;
             }
             else
             {
-                var resource2 = new ResourceStateBackup(newResource);
-                dictionary[newResource.IdWithinFarm] = resource2;
+                dictionary[newResource.IdWithinFarm] = new ResourceStateBackup(newResource);
             }
         }
 
@@ -144,12 +143,12 @@ namespace Dazzle.DeliveryServicesClient.Synchronisation
 
         void RemoveAll(IEnumerable<Resource> resourcesToRemove)
         {
-            var remove = dictionary.Values
+            var entriesToRemove = dictionary.Values
                 .SelectMany(have => resourcesToRemove, (have, wantGone) => new { have, wantGone})
                 .Where(e => e.have.IdWithinFarm == e.wantGone.IdWithinFarm)
                 .Select(e => e.have);
             // Except compares with Equals, so only the exact entries found are removed.
-            var resources = dictionary.Values.Except(remove);
+            var resources = dictionary.Values.Except(entriesToRemove);
             InitDictionary(resources);
         }
 

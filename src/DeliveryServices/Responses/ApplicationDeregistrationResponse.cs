@@ -64,9 +64,9 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                             badReqResponse = new BadRequestResponse();
                             badReqResponse.detail = error["detail"].Value<string>();
                             badReqResponse.parameters = new List<string>();
-                            foreach (var parameters in error["parameters"])
+                            foreach (var parameter in error["parameters"])
                             {
-                                badReqResponse.parameters.Add(parameters["property"].Value<string>());
+                                badReqResponse.parameters.Add(parameter["property"].Value<string>());
                             }
                             badReqResponse.type = error["type"].ToString();
                         }

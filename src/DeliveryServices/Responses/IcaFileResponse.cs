@@ -303,22 +303,20 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 return string.Empty;
             }
 
-            byte[] arrayBuf = response.Content;
-
             var xdoc = new XmlDocument();
             // A null resolver stops the parser from fetching external entities or DTDs named in
             // the response.
             xdoc.XmlResolver = null;
-            using (var memStream = new MemoryStream(arrayBuf))
+            using (var memStream = new MemoryStream(response.Content))
             {
                 // Content that is not well-formed XML makes Load throw, and nothing here catches
                 // it.
                 xdoc.Load(memStream);
-                var nameSpaceManager1 = new XmlNamespaceManager(xdoc.NameTable);
+                var namespaceManager = new XmlNamespaceManager(xdoc.NameTable);
                 // extendedId is found only inside an error element in this launch namespace; an
                 // unprefixed match is not accepted.
-                nameSpaceManager1.AddNamespace("ns", "http://obrotro.com/delivery-services/1-0/launch");
-                var extendedId = xdoc.SelectSingleNode("//ns:error/ns:extendedId", nameSpaceManager1);
+                namespaceManager.AddNamespace("ns", "http://obrotro.com/delivery-services/1-0/launch");
+                var extendedId = xdoc.SelectSingleNode("//ns:error/ns:extendedId", namespaceManager);
                 if (extendedId != null && !string.IsNullOrEmpty(extendedId.InnerText))
                 {
                     return extendedId.InnerText;

@@ -50,8 +50,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 }
 
                 var xmlDocument = new XmlDocument();
-                var memoryStream1 = new MemoryStream(transformed);
-                xmlDocument.Load(memoryStream1);
+                xmlDocument.Load(new MemoryStream(transformed));
 
                 var xmlClLaunchMetadataList = new List<XmlElement>();
 
@@ -61,7 +60,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 // otherwise clMetaDataFromConfigFile stays null and no element is changed.
                 if (ShieldConfig.IsPolicyFilePresent())
                 {
-                    clMetaDataFromConfigFile = (JObject)ShieldConfig.GetConfigValue<JObject>("CLMetaData");
+                    clMetaDataFromConfigFile = ShieldConfig.GetConfigValue<JObject>("CLMetaData");
 
                 }
 
@@ -161,7 +160,6 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     if (resource != null)
                     {
                         resources.Add(resource);
-                        var vprefer = resource.vPrefer;
                     }
                 }
 

@@ -22,8 +22,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
         public static ServerSubscriptionState FromDto(SubscriptionStatusDto? dto, WorkflowTypes workflowTypes)
         {
             // A missing DTO counts as NotSubscribed; a DTO NotSubscribed maps to Unsubscribed.
-            var dazzleModelResourceEnumerationStatus = dto.HasValue ? stateMap[dto.Value] : ServerSubscriptionState.NotSubscribed;
-            return FromStateAndWorkflowFlags(dazzleModelResourceEnumerationStatus, workflowTypes);
+            var serverState = dto.HasValue ? stateMap[dto.Value] : ServerSubscriptionState.NotSubscribed;
+            return FromStateAndWorkflowFlags(serverState, workflowTypes);
         }
 
         public static ServerSubscriptionState FromStateAndWorkflowFlags(ServerSubscriptionState resourceState, WorkflowTypes workflowTypes)

@@ -99,20 +99,19 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                     }
                 }
 
-                // The variable is reused for the email node; it no longer holds the display name.
-                displayNameNode = tokenInfoXml.SelectSingleNode(EmailXPath, manager);
-                if (displayNameNode != null && displayNameNode.Attributes != null)
+                XmlNode emailNode = tokenInfoXml.SelectSingleNode(EmailXPath, manager);
+                if (emailNode != null && emailNode.Attributes != null)
                 {
-                    EmailAddress = displayNameNode.Attributes["value"]!.InnerText;
+                    EmailAddress = emailNode.Attributes["value"]!.InnerText;
                 }
 
                 XmlNode userOIdNode = tokenInfoXml.SelectSingleNode(UserOIDXPath, manager);
                 if (userOIdNode != null && userOIdNode.Attributes != null)
                 {
-                    string? tmpUserOid = userOIdNode.Attributes["value"]!.InnerText;
+                    string? userClaimJson = userOIdNode.Attributes["value"]!.InnerText;
                     // The claim value is a JSON object and only its oid field is kept; invalid
                     // JSON throws.
-                    UserOid = JsonConvert.DeserializeObject<UserClaims>(tmpUserOid)!.oid;
+                    UserOid = JsonConvert.DeserializeObject<UserClaims>(userClaimJson)!.oid;
                 }
 
                 XmlNode userGuidNode = tokenInfoXml.SelectSingleNode(UserGuidXPath, manager);
@@ -130,11 +129,11 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
                 XmlNode userSIDNode = tokenInfoXml.SelectSingleNode(UserSIDPath, manager);
                 if (userSIDNode != null && userSIDNode.Attributes != null)
                 {
-                    string? tmpUserSid = userSIDNode.Attributes["value"]!.InnerText;
+                    string? userSid = userSIDNode.Attributes["value"]!.InnerText;
                     // "unknown" in any case is treated as no SID, so UserSID stays null.
-                    if (!string.Equals(tmpUserSid, "unknown", System.StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(userSid, "unknown", System.StringComparison.OrdinalIgnoreCase))
                     {
-                        UserSID = tmpUserSid;
+                        UserSID = userSid;
                     }
                 }
 

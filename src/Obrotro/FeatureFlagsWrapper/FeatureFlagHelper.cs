@@ -284,7 +284,7 @@ namespace Obrotro.FeatureFlagsWrapper
         /// key, the value or registry access is missing. The result is passed straight to
         /// LoadLibrary, so the value must name the DLL file itself, not its folder.
         /// </summary>
-        static string GetModulePath(string modulePath)
+        static string GetModulePath(string valueName)
         {
             var sDefaultVal = string.Empty;
             string sPath = string.Empty;
@@ -302,7 +302,7 @@ namespace Obrotro.FeatureFlagsWrapper
 
                 // A non-string registry value makes the cast throw. That is caught below and
                 // yields an empty path.
-                sPath = (string)key?.GetValue(modulePath, sDefaultVal) ?? sDefaultVal;
+                sPath = (string)key?.GetValue(valueName, sDefaultVal) ?? sDefaultVal;
                 if (string.IsNullOrEmpty(sPath))
                 {
                     Trace.WriteLine("ERROR: Couldn't read FeatureFlagHelper dll registry path");
