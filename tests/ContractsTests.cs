@@ -15,9 +15,9 @@ namespace Dazzle.DeliveryServicesClient.Tests
     public class ContractsTests
     {
         private const string Base = "http://127.0.0.1/Store/";
-        private const string R2 = "http://obrotro.com/delivery-services/2-0/resources";
-        private const string S2 = "http://obrotro.com/delivery-services/2-0/subscriptions";
-        private const string L1 = "http://obrotro.com/delivery-services/1-0/launch";
+        private const string ResourcesNamespace = "http://obrotro.com/delivery-services/2-0/resources";
+        private const string SubscriptionsNamespace = "http://obrotro.com/delivery-services/2-0/subscriptions";
+        private const string LaunchNamespace = "http://obrotro.com/delivery-services/1-0/launch";
 
         private static DSWebResponse Ok(string xml, string path, string contentType = "application/xml")
         {
@@ -26,7 +26,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
 
         private static string V2Resources(string enumeration, params string[] resources)
         {
-            return $"<resources xmlns='{R2}' xmlns:a='{S2}' enumeration='{enumeration}' a:subscriptionsstatus='enabled'>"
+            return $"<resources xmlns='{ResourcesNamespace}' xmlns:a='{SubscriptionsNamespace}' enumeration='{enumeration}' a:subscriptionsstatus='enabled'>"
                 + string.Concat(resources) + "</resources>";
         }
 
@@ -41,7 +41,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
 
         private static string Launch(string status, string result)
         {
-            return $"<launchresult xmlns='{L1}' status='{status}'><result>{result}</result></launchresult>";
+            return $"<launchresult xmlns='{LaunchNamespace}' status='{status}'><result>{result}</result></launchresult>";
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
         [Fact]
         public void SubscriptionWorkflowConflictGivesReason()
         {
-            string conflict = $"<subscriptionConflict xmlns='{S2}'><reason>GeneralWorkflowConflict</reason></subscriptionConflict>";
+            string conflict = $"<subscriptionConflict xmlns='{SubscriptionsNamespace}'><reason>GeneralWorkflowConflict</reason></subscriptionConflict>";
             var response = new SubscriptionResponse(Ok(conflict, "resources/v2/app1/subscription", "application/vnd.obrotro.subscriptionconflict+xml"));
 
             Assert.Equal(ResponseStatus.GeneralError, response.Status);

@@ -28,8 +28,8 @@ namespace Dazzle.DeliveryServicesClient.Tests
         {
             var provider = store.NewProvider();
             StoreFixture.Refresh(provider);
-            var leasing = provider.GetServices<ITokenService>() as DeliveryServicesSet;
-            var endpoints = leasing.GetLeasingServiceEndpoints(false, provider.FriendlyName, new Uri(provider.RegistryConfig.LeasingEndpointsService));
+            var services = provider.GetServices<ITokenService>() as DeliveryServicesSet;
+            var endpoints = services.GetLeasingServiceEndpoints(false, provider.FriendlyName, new Uri(provider.RegistryConfig.LeasingEndpointsService));
             provider.UpdateRoamingAccountEndpoints("Lease_PropertiesUrl", endpoints.LeasePropertiesUrl);
             provider.UpdateRoamingAccountEndpoints("Lease_CallHomeURL", endpoints.LeaseCallHomeUrl);
             return provider;
@@ -113,17 +113,17 @@ namespace Dazzle.DeliveryServicesClient.Tests
             var requests = store.Server.LeasingRequests;
             int before = requests.Count;
 
-            var state = wrapper.GetCallHomeResponse(false, provider.FriendlyName, "store-guid", "user-2", "{\"leases\":3}", 60);
-            Assert.Equal("Success", state.ResponseStatus);
-            Assert.Equal("{\"callHomes\":1}", Encoding.UTF8.GetString(state.ResponseBytes));
+            var callHome = wrapper.GetCallHomeResponse(false, provider.FriendlyName, "store-guid", "user-2", "{\"leases\":3}", 60);
+            Assert.Equal("Success", callHome.ResponseStatus);
+            Assert.Equal("{\"callHomes\":1}", Encoding.UTF8.GetString(callHome.ResponseBytes));
             Assert.Equal("user-2:{\"leases\":3}", store.Server.CallHomes.Last());
             Assert.Equal(new[] { "GET callhome 200", "POST callhome 200" }, requests.Skip(before));
 
             provider.SecondaryTokenForCLSync = "tok-not-issued";
             before = requests.Count;
-            state = wrapper.GetCallHomeResponse(false, provider.FriendlyName, "store-guid", "user-2", "{\"leases\":2}", 60);
-            Assert.Equal("Success", state.ResponseStatus);
-            Assert.Equal("{\"callHomes\":2}", Encoding.UTF8.GetString(state.ResponseBytes));
+            callHome = wrapper.GetCallHomeResponse(false, provider.FriendlyName, "store-guid", "user-2", "{\"leases\":2}", 60);
+            Assert.Equal("Success", callHome.ResponseStatus);
+            Assert.Equal("{\"callHomes\":2}", Encoding.UTF8.GetString(callHome.ResponseBytes));
             Assert.Equal(new[] { "POST callhome 401", "GET callhome 200", "POST callhome 200" }, requests.Skip(before));
         }
     }

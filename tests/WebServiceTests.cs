@@ -18,7 +18,7 @@ namespace Dazzle.DeliveryServicesClient.Tests
         {
             return flavour == "AuthMan"
                 ? new AuthenticatingAuthManDeliveryWebService(new AuthManagerConnection(), new BasicAuthManDeliveryWebService())
-                : (IAuthenticatingDeliveryWebService)new AuthenticatingAMLDeliveryWebService(new BasicAMLDeliveryWebService(null));
+                : new AuthenticatingAMLDeliveryWebService(new BasicAMLDeliveryWebService(null));
         }
 
         [Theory]

@@ -162,7 +162,7 @@ namespace StoreServer
         private XDocument LaunchResult(XElement resource, HttpListenerRequest request, string launchUrl)
         {
             string outcome = (string)resource.Attribute("launch");
-            int attempt = int.TryParse(request.QueryString["attempt"], out int a) ? a : 1;
+            int attempt = int.TryParse(request.QueryString["attempt"], out int parsed) ? parsed : 1;
             XElement detail;
             if (outcome == "retry" && attempt <= ((int?)resource.Attribute("retries") ?? 1))
             {
