@@ -66,8 +66,9 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
-                    // Any WebException is swallowed and null is returned; only receive failures
+                    // Any WebException comes back as a failure response; only receive failures
                     // are logged.
+                    dsWebResponse = DSWebResponse.Failure(e, request.Uri);
                     if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning(string.Format("Receive failure when trying to contact url {0}. Namely, {1}", request.GetTranslatedUrl(), strRefURL));
@@ -100,6 +101,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
+                    response = DSWebResponse.Failure(e, request.Uri);
                     if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
@@ -136,6 +138,7 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
                 }
                 catch (System.Net.WebException e)
                 {
+                    response = DSWebResponse.Failure(e, request.Uri);
                     if (e.Status == System.Net.WebExceptionStatus.ReceiveFailure)
                     {
                         Tracer.Raw.Warning($"Receive failure when trying to contact url {request.GetTranslatedUrl()}. Namely, {strRefURL}");
